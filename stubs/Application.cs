@@ -1,0 +1,31 @@
+// Stand-in for the Unity engine's Application and Debug (UnityEngine): Quit sets a host flag, logs go to standard error. Unity itself is not rebuilt; just what this project's code calls.
+using System;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        public static void Quit()
+        {
+            EngineHost.QuitRequested = true;
+        }
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message, Object context = null)
+        {
+            Console.Error.WriteLine(message);
+        }
+
+        public static void LogWarning(object message, Object context = null)
+        {
+            Console.Error.WriteLine("Warning: " + message);
+        }
+
+        public static void LogError(object message, Object context = null)
+        {
+            Console.Error.WriteLine("Error: " + message);
+        }
+    }
+}

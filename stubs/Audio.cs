@@ -1,0 +1,81 @@
+// Stand-in for the Unity engine's audio API (UnityEngine, UnityEngine.Audio). Nothing is heard: sources only keep time and log the clips they start.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public float length { get; internal set; } = 1f;
+    }
+
+    public enum AudioRolloffMode
+    {
+        Logarithmic,
+        Linear,
+        Custom
+    }
+
+    public class AudioListener : Behaviour
+    {
+        public static bool pause { get; set; }
+        public static float volume { get; set; } = 1f;
+    }
+
+    public class AudioSource : Behaviour
+    {
+        internal static readonly List<string> StartedClips = new List<string>();
+
+        private bool _playing;
+        private float _startTime;
+        private float _length;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float spatialBlend { get; set; }
+        public float dopplerLevel { get; set; } = 1f;
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public AudioRolloffMode rolloffMode { get; set; }
+        public bool ignoreListenerPause { get; set; }
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+        /// <summary>True from Play for the clip's length on unscaled time (always while looping), false while the listener is paused unless ignoreListenerPause.</summary>
+        public bool isPlaying
+        {
+            get
+            {
+                if (!_playing || (AudioListener.pause && !ignoreListenerPause)) return false;
+                return loop || Time.unscaledTime - _startTime < _length;
+            }
+        }
+
+        public void Play()
+        {
+            if (clip is null) return;
+            _playing = true;
+            _startTime = Time.unscaledTime;
+            _length = clip.length;
+            StartedClips.Add(clip.name);
+        }
+
+        public void Stop()
+        {
+            _playing = false;
+        }
+
+        public void Pause()
+        {
+            _playing = false;
+        }
+    }
+}
+
+namespace UnityEngine.Audio
+{
+    public class AudioMixerGroup : Object
+    {
+    }
+}

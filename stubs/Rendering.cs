@@ -1,0 +1,138 @@
+// Stand-in for the Unity engine's renderers, cameras, canvases, animators, gizmos and screen (UnityEngine). Nothing is drawn; Unity itself is not rebuilt, just what this project's code calls.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    /// <summary>Draws nothing; its bounds are a local box around its transform.</summary>
+    public class Renderer : Component
+    {
+        /// <summary>The local box (1x1x1 at the pivot unless set; the Resources placeholder sets 1x2x1 centred at y 1).</summary>
+        [SerializeField] internal Bounds localBounds = new Bounds(Vector3.zero, Vector3.one);
+        private Dictionary<int, Color> _colors = new Dictionary<int, Color>();
+
+        public bool enabled { get; set; } = true;
+        public Bounds bounds => Collider.WorldBox(transform, localBounds.center, localBounds.size);
+
+        public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.Colors = new Dictionary<int, Color>(_colors);
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => _colors = new Dictionary<int, Color>(properties.Colors);
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        internal Dictionary<int, Color> Colors = new Dictionary<int, Color>();
+
+        public void SetColor(int nameID, Color value) => Colors[nameID] = value;
+    }
+
+    public class Shader : Object
+    {
+        private static readonly Dictionary<string, int> Ids = new Dictionary<string, int>();
+
+        public static int PropertyToID(string name)
+        {
+            if (!Ids.TryGetValue(name, out int id)) Ids[name] = id = Ids.Count + 1;
+            return id;
+        }
+    }
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60f;
+        public float aspect { get; set; } = 16f / 9f;
+        public float farClipPlane { get; set; } = 1000f;
+
+        /// <summary>The first enabled camera on an active scene object, else null.</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (var camera in FindObjectsByType<Camera>(FindObjectsSortMode.None))
+                {
+                    if (camera.enabled) return camera;
+                }
+                return null;
+            }
+        }
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public bool overrideSorting { get; set; }
+        public int sortingOrder { get; set; }
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+    }
+
+    public enum AnimatorControllerParameterType
+    {
+        Float = 1,
+        Int = 3,
+        Bool = 4,
+        Trigger = 9
+    }
+
+    public class AnimatorControllerParameter
+    {
+        public string name;
+        public AnimatorControllerParameterType type;
+        public int nameHash => Animator.StringToHash(name);
+    }
+
+    /// <summary>Plays nothing; parameters are kept as plain values.</summary>
+    public class Animator : Behaviour
+    {
+        internal readonly Dictionary<int, float> Floats = new Dictionary<int, float>();
+        internal readonly Dictionary<int, bool> Bools = new Dictionary<int, bool>();
+        internal readonly HashSet<int> Triggers = new HashSet<int>();
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public bool applyRootMotion { get; set; }
+        public AnimatorControllerParameter[] parameters { get; internal set; } = new AnimatorControllerParameter[0];
+
+        /// <summary>A stable hash (FNV-1a), the same in every run.</summary>
+        public static int StringToHash(string name)
+        {
+            uint h = 2166136261;
+            foreach (char c in name) h = (h ^ c) * 16777619;
+            return (int)h;
+        }
+
+        public void SetFloat(int id, float value) => Floats[id] = value;
+        public void SetBool(int id, bool value) => Bools[id] = value;
+        public void SetTrigger(int id) => Triggers.Add(id);
+        public void ResetTrigger(int id) => Triggers.Remove(id);
+    }
+
+    /// <summary>Editor drawing only; does nothing.</summary>
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+
+        public static void DrawWireCube(Vector3 center, Vector3 size)
+        {
+        }
+
+        public static void DrawWireSphere(Vector3 center, float radius)
+        {
+        }
+    }
+
+    /// <summary>A fixed 1920x1080 screen with no notch.</summary>
+    public static class Screen
+    {
+        public static int width => 1920;
+        public static int height => 1080;
+        public static Rect safeArea => new Rect(0f, 0f, width, height);
+    }
+}
