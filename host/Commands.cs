@@ -44,7 +44,7 @@ namespace Host
             }
             catch (Exception exception) when (exception is FormatException || exception is IndexOutOfRangeException || exception is ArgumentException)
             {
-                output.WriteLine($"error: {line.Trim()}: {exception.Message}");
+                output.WriteLine($"error: {line.Trim()}: {(exception is IndexOutOfRangeException ? "missing argument" : exception.Message)}");
                 Frames(1);
             }
 
@@ -80,8 +80,9 @@ namespace Host
                 case "key":
                 case "hold":
                     KeyCode key = ParseKey(args[1]);
+                    float seconds = command == "key" ? FrameSeconds : Num(args[2]);
                     EngineHost.SetKey(key, true);
-                    if (command == "key") Frames(1); else Wait(Num(args[2]));
+                    Wait(seconds);
                     EngineHost.SetKey(key, false);
                     break;
                 case "scroll":
@@ -218,8 +219,16 @@ namespace Host
 
             Camera camera = Camera.main;
             output.WriteLine("camera " + (camera != null ? Pos(camera.transform.position) : "none"));
-            List<string> clips = EngineHost.TakeStartedClips();
-            output.WriteLine("clips " + (clips.Count > 0 ? string.Join(", ", clips) : "-"));
+            // Repeated clips are counted, in the order each first started.
+            List<string> clips = new List<string>();
+            Dictionary<string, int> counts = new Dictionary<string, int>();
+            foreach (string clip in EngineHost.TakeStartedClips())
+            {
+                if (!counts.ContainsKey(clip)) clips.Add(clip);
+                counts[clip] = counts.TryGetValue(clip, out int count) ? count + 1 : 1;
+            }
+
+            output.WriteLine("clips " + (clips.Count > 0 ? string.Join(", ", clips.ConvertAll(c => counts[c] > 1 ? c + " x" + counts[c] : c)) : "-"));
         }
 
         private static string Pos(Vector3 p)

@@ -1,6 +1,7 @@
 using TMPro;
 using TorvoRa.NewGame;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -20,6 +21,7 @@ namespace Host
             GameContentCatalog content = Resources.Load<GameContentCatalog>("GameContentCatalog");
             GameUiTheme theme = Resources.Load<GameUiTheme>("GameUiTheme");
 
+            new GameObject("EventSystem").AddComponent<EventSystem>();
             GameObject boundsObject = new GameObject("MapBounds");
             StrategyCameraBounds bounds = boundsObject.AddComponent<StrategyCameraBounds>();
             Set(bounds, "manualSize", new Vector3(100f, 10f, 50f));
@@ -46,8 +48,9 @@ namespace Host
 
             // Every service GameContext holds, on one object GameBootstrap searches.
             GameObject systems = new GameObject("GameSystems");
-            Set(systems.AddComponent<GameBootstrap>(), "content", content);
-            Set(systems.GetComponent<GameBootstrap>(), "balance", Resources.Load<GameBalanceConfig>("GameBalanceConfig"));
+            GameBootstrap bootstrap = systems.AddComponent<GameBootstrap>();
+            Set(bootstrap, "content", content);
+            Set(bootstrap, "balance", Resources.Load<GameBalanceConfig>("GameBalanceConfig"));
             MatchService match = systems.AddComponent<MatchService>();
             systems.AddComponent<GameAudioService>();
             systems.AddComponent<EconomyService>();
@@ -251,8 +254,8 @@ namespace Host
             Set(queue, "countText", Text(name + "Count", t));
             Set(queue, "upgradeBadgeText", Text(name + "Badge", t));
             Set(queue, "unlockText", Text(name + "Unlock", t));
-            Set(queue, "insufficientGoldVisual", Img(name + "NoGold", t).gameObject);
-            Set(queue, "lockedVisual", Img(name + "Locked", t).gameObject);
+            Set(queue, "insufficientGoldVisual", Themed(Img(name + "NoGold", t), theme, UiThemeSpriteRole.ButtonDisabled).gameObject);
+            Set(queue, "lockedVisual", Themed(Img(name + "Locked", t), theme, UiThemeSpriteRole.ButtonDisabled).gameObject);
             Set(queue, "infoButton", MakeButton(name + "Info", t, "?", null));
             Set(queue, "infoPanel", info);
         }

@@ -5,6 +5,7 @@ using TMPro;
 using TorvoRa.NewGame;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -18,10 +19,14 @@ namespace Host
         public const string MenuScene = "MainMenu";
         public const string GameScene = "Map-Game";
 
+        /// <summary>The buttons' hover sound (the audio library has none): a soft placeholder clip, as the inspector would assign.</summary>
+        private static readonly object HoverCue = MakeCue(new AudioClip { name = "ui_hover" }, 0.5f);
+
         /// <summary>Registers both scenes (the engine runs the [RuntimeInitializeOnLoadMethod] statics itself).</summary>
         public static void RegisterAll()
         {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            // Stable output: numbers in the game's texts ("N0", "0.#") format the same on every machine.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             EngineHost.RegisterScene(MenuScene, BuildMenu);
             EngineHost.RegisterScene(GameScene, BuildGame);
         }
@@ -42,9 +47,18 @@ namespace Host
             throw new MissingFieldException(component.GetType().Name, field);
         }
 
+        private static object MakeCue(AudioClip clip, float volume)
+        {
+            object cue = new AudioCue();
+            Set(cue, "clips", new[] { clip });
+            Set(cue, "volume", volume);
+            return cue;
+        }
+
         private static void BuildMenu()
         {
             MakeCamera(new Vector3(0f, 1f, -10f), Quaternion.identity);
+            new GameObject("EventSystem").AddComponent<EventSystem>();
             GameObject menu = new GameObject("MenuController");
             GameAudioService audio = menu.AddComponent<GameAudioService>();
             MainMenuController controller = menu.AddComponent<MainMenuController>();
@@ -133,7 +147,7 @@ namespace Host
             Image image = Img(name, parent);
             Button button = image.gameObject.AddComponent<Button>();
             button.targetGraphic = image;
-            image.gameObject.AddComponent<UiButtonFeedback>();
+            Set(image.gameObject.AddComponent<UiButtonFeedback>(), "hoverAudio", HoverCue);
             if (label != null) Text(name + "Label", image.transform, label);
             if (onClick != null) button.onClick.AddListener(onClick);
             return button;
