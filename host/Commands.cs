@@ -84,6 +84,8 @@ namespace Host
                     EngineHost.SetKey(key, true);
                     Wait(seconds);
                     EngineHost.SetKey(key, false);
+                    // A frame with the key up, so the next `key` of the same key is a new press.
+                    Frames(1);
                     break;
                 case "scroll":
                     EngineHost.SetMouseScroll(new Vector2(0f, Num(args[1])));

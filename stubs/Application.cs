@@ -23,7 +23,8 @@ namespace UnityEngine
             Console.Error.WriteLine("Warning: " + message);
         }
 
-        public static void LogError(object message, Object context = null)
+        /// <summary>The engine's own errors (inactive coroutine owner, unknown scene).</summary>
+        internal static void LogError(object message)
         {
             Console.Error.WriteLine("Error: " + message);
         }

@@ -3,16 +3,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    /// <summary>Every clip is a silent placeholder that lasts 1 s.</summary>
     public class AudioClip : Object
     {
-        public float length { get; internal set; } = 1f;
     }
 
     public enum AudioRolloffMode
     {
-        Logarithmic,
-        Linear,
-        Custom
+        Linear = 1
     }
 
     public class AudioListener : Behaviour
@@ -27,7 +25,6 @@ namespace UnityEngine
 
         private bool _playing;
         private float _startTime;
-        private float _length;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
@@ -42,13 +39,13 @@ namespace UnityEngine
         public bool ignoreListenerPause { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-        /// <summary>True from Play for the clip's length on unscaled time (always while looping), false while the listener is paused unless ignoreListenerPause.</summary>
+        /// <summary>True for 1 s of unscaled time from Play (always while looping), false while the listener is paused unless ignoreListenerPause.</summary>
         public bool isPlaying
         {
             get
             {
                 if (!_playing || (AudioListener.pause && !ignoreListenerPause)) return false;
-                return loop || Time.unscaledTime - _startTime < _length;
+                return loop || Time.unscaledTime - _startTime < 1f;
             }
         }
 
@@ -57,7 +54,6 @@ namespace UnityEngine
             if (clip is null) return;
             _playing = true;
             _startTime = Time.unscaledTime;
-            _length = clip.length;
             StartedClips.Add(clip.name);
         }
 

@@ -1,4 +1,4 @@
-// Host hook, not Unity API: lets the console host and the tests drive the engine stand-in (scenes, frames, prefab assets, messages).
+// Stand-in host hook (not Unity API): lets the console host and the tests drive the engine stand-in (scenes, frames, prefab assets, messages).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,8 +16,6 @@ namespace UnityEngine.Events
         /// <summary>Removes by delegate equality (same target and method), so a new delegate from the same method group matches.</summary>
         public void RemoveListener(UnityAction call) => _calls.Remove(call);
 
-        public void RemoveAllListeners() => _calls.Clear();
-
         public void Invoke()
         {
             foreach (var call in _calls.ToArray()) call();
@@ -31,8 +29,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => _calls.Add(call);
 
         public void RemoveListener(UnityAction<T0> call) => _calls.Remove(call);
-
-        public void RemoveAllListeners() => _calls.Clear();
 
         public void Invoke(T0 arg0)
         {

@@ -142,8 +142,8 @@ namespace UnityEngine
             _direction = direction.normalized;
         }
 
-        public Vector3 origin => _origin;
-        public Vector3 direction => _direction;
+        internal Vector3 origin => _origin;
+        internal Vector3 direction => _direction;
 
         public Vector3 GetPoint(float distance) => _origin + _direction * distance;
     }

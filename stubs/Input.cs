@@ -20,7 +20,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => HeldKeys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => HeldKeys.Contains(key) && !PreviousKeys.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !HeldKeys.Contains(key) && PreviousKeys.Contains(key);
 
         public static bool GetMouseButton(int button) => HeldButtons[button];
         public static bool GetMouseButtonDown(int button) => HeldButtons[button] && !PreviousButtons[button];
@@ -46,17 +45,12 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Moved
     }
 
     /// <summary>The keys the game reads, with Unity's numeric values.</summary>
     public enum KeyCode
     {
-        None = 0,
-        Escape = 27,
         Alpha1 = 49,
         Alpha2 = 50,
         Alpha3 = 51,

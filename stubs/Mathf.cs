@@ -76,7 +76,5 @@ namespace UnityEngine
         private static readonly System.Random Source = new System.Random(12345);
 
         public static float value => (float)Source.NextDouble();
-        public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? Source.Next(minInclusive, maxExclusive) : minInclusive;
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
     }
 }

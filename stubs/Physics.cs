@@ -3,9 +3,7 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction
     {
-        UseGlobal,
-        Ignore,
-        Collide
+        Ignore = 1
     }
 
     public static class Physics

@@ -37,8 +37,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) => Values[key] = value;
 
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
         public static void Save()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));

@@ -6,12 +6,12 @@ namespace UnityEngine
     /// <summary>Unity conventions: left-handed, Euler applies Z, then X, then Y (q = qY * qX * qZ).</summary>
     public struct Quaternion
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        internal float x;
+        internal float y;
+        internal float z;
+        internal float w;
 
-        public Quaternion(float x, float y, float z, float w)
+        internal Quaternion(float x, float y, float z, float w)
         {
             this.x = x;
             this.y = y;
@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public Vector3 eulerAngles
+        internal Vector3 eulerAngles
         {
             get
             {

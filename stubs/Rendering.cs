@@ -57,9 +57,7 @@ namespace UnityEngine
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        WorldSpace = 2
     }
 
     public class Canvas : Behaviour
@@ -77,16 +75,14 @@ namespace UnityEngine
     public enum AnimatorControllerParameterType
     {
         Float = 1,
-        Int = 3,
         Bool = 4,
         Trigger = 9
     }
 
     public class AnimatorControllerParameter
     {
-        public string name;
+        public int nameHash;
         public AnimatorControllerParameterType type;
-        public int nameHash => Animator.StringToHash(name);
     }
 
     /// <summary>Plays nothing; parameters are kept as plain values.</summary>
@@ -98,7 +94,8 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool applyRootMotion { get; set; }
-        public AnimatorControllerParameter[] parameters { get; internal set; } = new AnimatorControllerParameter[0];
+        /// <summary>Always empty: there are no controllers, so every parameter check fails.</summary>
+        public AnimatorControllerParameter[] parameters { get; } = new AnimatorControllerParameter[0];
 
         /// <summary>A stable hash (FNV-1a), the same in every run.</summary>
         public static int StringToHash(string name)

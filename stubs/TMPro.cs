@@ -7,23 +7,12 @@ namespace TMPro
     [System.Flags]
     public enum FontStyles
     {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4
+        Bold = 1
     }
 
     public enum TextAlignmentOptions
     {
-        TopLeft = 257,
-        Top = 258,
-        TopRight = 260,
-        Left = 513,
-        Center = 514,
-        Right = 516,
-        BottomLeft = 1025,
-        Bottom = 1026,
-        BottomRight = 1028
+        Center = 514
     }
 
     public class TMP_FontAsset : ScriptableObject
@@ -43,7 +32,7 @@ namespace TMPro
         public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;
         public FontStyles fontStyle { get; set; }
-        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
+        public TextAlignmentOptions alignment { get; set; }
     }
 
     public class TextMeshProUGUI : TMP_Text

@@ -1,7 +1,6 @@
-// Stand-in for VContainer's container API; a small real DI container (register, build, resolve with constructor injection), not the library.
+// Stand-in for VContainer's container API; a small real DI container (register, build, resolve; singleton, scoped or transient), not the library.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace VContainer
 {
@@ -9,6 +8,7 @@ namespace VContainer
     {
         Transient,
         Singleton,
+        // One instance per container scope; there are no child scopes here, so the root scope's one.
         Scoped
     }
 
@@ -58,7 +58,7 @@ namespace VContainer
 
         public void RegisterBuildCallback(Action<IObjectResolver> container) => _buildCallbacks.Add(container);
 
-        /// <summary>Builds the container, then runs the build callbacks in registration order. Scoped acts as Singleton (there are no child scopes).</summary>
+        /// <summary>Builds the container, then runs the build callbacks in registration order.</summary>
         public IObjectResolver Build()
         {
             var map = new Dictionary<Type, RegistrationBuilder>();
@@ -79,25 +79,13 @@ namespace VContainer
 
             public ObjectResolver(Dictionary<Type, RegistrationBuilder> map) => _map = map;
 
-            public T Resolve<T>() => (T)Resolve(typeof(T));
-
-            private object Resolve(Type type)
+            /// <summary>A transient registration gives a new instance each time; a singleton or scoped one the same one.</summary>
+            public T Resolve<T>()
             {
-                if (type == typeof(IObjectResolver)) return this;
-                if (!_map.TryGetValue(type, out var registration))
-                    throw new InvalidOperationException($"No registration for {type.FullName}");
-                if (registration.Lifetime == Lifetime.Transient) return Create(registration.ImplementationType);
-                return registration.Instance ??= Create(registration.ImplementationType);
-            }
-
-            private object Create(Type type)
-            {
-                var constructor = type.GetConstructors()
-                    .OrderByDescending(c => c.GetParameters().Length)
-                    .FirstOrDefault();
-                if (constructor == null) return Activator.CreateInstance(type);
-                var arguments = constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray();
-                return constructor.Invoke(arguments);
+                if (!_map.TryGetValue(typeof(T), out var registration))
+                    throw new InvalidOperationException($"No registration for {typeof(T).FullName}");
+                if (registration.Lifetime == Lifetime.Transient) return (T)Activator.CreateInstance(registration.ImplementationType);
+                return (T)(registration.Instance ??= Activator.CreateInstance(registration.ImplementationType));
             }
         }
     }

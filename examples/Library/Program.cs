@@ -30,6 +30,14 @@ namespace LibraryExample
             IScoreModel score = resolver.Resolve<IScoreModel>();
             score.Score = 42;
             Console.WriteLine("resolved as interface, same instance: " + (resolver.Resolve<IScoreModel>().Score == 42));
+            try
+            {
+                resolver.Resolve<ScoreModel>();
+            }
+            catch (InvalidOperationException e)
+            {
+                Console.WriteLine("resolved as class: " + e.Message);
+            }
 
             var runtime = new RuntimeModelsContainer();
             runtime.SetModels(new List<IGameModel> { (IGameModel)score });

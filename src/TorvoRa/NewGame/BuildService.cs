@@ -10,6 +10,23 @@ namespace TorvoRa.NewGame
     /// </summary>
     public sealed class BuildService : MonoBehaviour
     {
+        [Header("Slot interaction")]
+        [SerializeField] private float slotClickRadius = 2.2f;
+        [SerializeField] private float slotClickHeight = 2f;
+        [SerializeField] private float slotMarkerHeight = 2.7f;
+
+        /// <summary>
+        /// Sizes every scene slot's click box and places its build marker and progress ring, once.
+        /// </summary>
+        private void Start()
+        {
+            ConstructionSlot[] slots = FindObjectsByType<ConstructionSlot>(FindObjectsSortMode.None);
+            for (int i = 0; i < slots.Length; i++)
+            {
+                slots[i].ConfigureInteraction(slotClickRadius, slotClickHeight, slotMarkerHeight);
+            }
+        }
+
         /// <summary>
         /// One building of each kind per team: a built one or a running job both count.
         /// </summary>

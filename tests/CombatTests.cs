@@ -1,0 +1,156 @@
+using System.Linq;
+using TorvoRa.NewGame;
+using UnityEngine;
+using UnityEngine.AI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Job 9, units in battle: units spawned on the Map-Game lanes walk, fight, heal, shoot and die.</summary>
+    public class CombatTests
+    {
+        private static UnitActor Spawn(string unit, Team team, LaneId lane)
+        {
+            UnitActor actor = GameContext.UnitSpawner.Spawn(Resources.Load<UnitDefinition>("Units/" + unit), team, lane);
+            Assert.NotNull(actor);
+            return actor;
+        }
+
+        /// <summary>A bare combat entity with a 1x2x1 box, like a placeholder unit body.</summary>
+        private static CombatEntity Dummy(Team team, Vector3 position, float armor = 0f, ArmorType armorType = ArmorType.Unarmored)
+        {
+            GameObject go = new GameObject("Dummy" + team);
+            go.transform.position = position;
+            BoxCollider box = go.AddComponent<BoxCollider>();
+            box.size = new Vector3(1f, 2f, 1f);
+            box.center = new Vector3(0f, 1f, 0f);
+            CombatEntity entity = go.AddComponent<CombatEntity>();
+            entity.Initialize(team, TargetCategory.Unit, 100f, armor, armorType);
+            return entity;
+        }
+
+        private static string EntityLine(string show, string name) =>
+            show.Split('\n').FirstOrDefault(l => l.StartsWith("entity " + name + " "));
+
+        [Fact]
+        public void OpposingUnitsOnALaneMeetFightAndTheFallenOneIsRemoved()
+        {
+            TestGame.Load("Map-Game");
+            UnitActor myrmidon = Spawn("Myrmidon", Team.Player, LaneId.Mid);
+            UnitActor hoplite = Spawn("Hoplite", Team.Enemy, LaneId.Mid);
+            string hopliteName = hoplite.name;
+
+            TestGame.Run("wait 14");
+            string show = TestGame.Show();
+            Assert.Contains("Player Unit", EntityLine(show, myrmidon.name));
+            Assert.DoesNotContain("300/300", EntityLine(show, myrmidon.name));
+            Assert.DoesNotContain("180/180", EntityLine(show, hopliteName));
+            Assert.True(myrmidon.transform.position.x > -20f && hoplite.transform.position.x < 20f, "both walked the lane");
+
+            // Seven or eight blows kill the hoplite; its body is removed after the death cleanup delay.
+            TestGame.Run("wait 12");
+            show = TestGame.Show();
+            Assert.Null(EntityLine(show, hopliteName));
+            Assert.True(EngineHost.FindInScene(hopliteName) == null, "dead unit removed");
+            Assert.True(myrmidon.Entity.IsAlive && myrmidon.Entity.CurrentHealth < 300f);
+            Assert.Contains("sfx_hoplite_death", show);
+        }
+
+        [Fact]
+        public void DamageFollowsTheArmourTableWithAFloorOfOneAndSparesTheOwnTeam()
+        {
+            TestGame.Load("Map-Game");
+            CombatEntity fortified = Dummy(Team.Enemy, new Vector3(0f, 0f, -30f), 5f, ArmorType.Fortified);
+            // CombatEntity's own example: 10 Pierce * 0.35 - 5 armour is below 1, so 1.
+            Assert.Equal(1f, fortified.TakeDamage(new DamageInfo(10f, DamageType.Pierce, Team.Player, null)));
+            Assert.Equal(10f, fortified.TakeDamage(new DamageInfo(10f, DamageType.Siege, Team.Player, null)));
+            Assert.Equal(0f, fortified.TakeDamage(new DamageInfo(10f, DamageType.Siege, Team.Enemy, null)));
+            Assert.Equal(89f, fortified.CurrentHealth);
+        }
+
+        [Fact]
+        public void APriestHealsTheMostWoundedAllyInsteadOfAttacking()
+        {
+            TestGame.Load("Map-Game");
+            UnitActor priest = Spawn("Priest", Team.Player, LaneId.Top);
+            UnitActor badly = Spawn("Hoplite", Team.Player, LaneId.Top);
+            UnitActor lightly = Spawn("Hoplite", Team.Player, LaneId.Top);
+            badly.enabled = false;
+            lightly.enabled = false;
+            badly.Entity.TakeDamage(new DamageInfo(60f, DamageType.Normal, Team.Enemy, null));
+            lightly.Entity.TakeDamage(new DamageInfo(20f, DamageType.Normal, Team.Enemy, null));
+            float badlyBefore = badly.Entity.CurrentHealth;
+            float lightlyBefore = lightly.Entity.CurrentHealth;
+            CombatEntity enemy = Dummy(Team.Enemy, priest.transform.position + new Vector3(3f, 0f, 0f));
+
+            string printed = TestGame.Run("wait 1", "show");
+            Assert.Equal(badlyBefore + 18f, badly.Entity.CurrentHealth);
+            Assert.Equal(lightlyBefore, lightly.Entity.CurrentHealth);
+            Assert.Equal(100f, enemy.CurrentHealth);
+            Assert.Contains("sfx_priest_heal", printed);
+        }
+
+        [Fact]
+        public void ASplashShotHitsEachEnemyOnceSparesAlliesAndReturnsToThePool()
+        {
+            TestGame.Load("Map-Game");
+            Vector3 centre = new Vector3(0f, 0f, -30f);
+            CombatEntity target = Dummy(Team.Enemy, centre);
+            // A second collider on a child: still one entity, hit once.
+            GameObject part = new GameObject("Part");
+            part.transform.SetParent(target.transform, false);
+            part.AddComponent<BoxCollider>().center = new Vector3(0f, 1f, 0f);
+            CombatEntity near = Dummy(Team.Enemy, centre + new Vector3(1.5f, 0f, 0f));
+            CombatEntity ally = Dummy(Team.Player, centre + new Vector3(-1f, 0f, 0f));
+            CombatEntity far = Dummy(Team.Enemy, centre + new Vector3(5f, 0f, 0f));
+
+            GameObject prefab = EngineHost.CreatePrefab("test_bolt");
+            GameObject shot = GameContext.Pool.Spawn(prefab, centre + new Vector3(0f, 3f, -8f), Quaternion.identity);
+            Projectile projectile = shot.AddComponent<Projectile>();
+            projectile.Initialize(target, new DamageInfo(20f, DamageType.Normal, Team.Player, null), 20f, 2f, default, default, Quaternion.identity, 1f, 0.5f, 1f);
+            TestGame.Run("wait 1");
+            Assert.Equal(new[] { 80f, 80f, 100f, 100f }, new[] { target, near, ally, far }.Select(e => e.CurrentHealth));
+            Assert.False(shot.activeSelf);
+
+            // The pool hands the same shot out again. Its target dies in flight and is carried off:
+            // the shot ends where the target stood and deals no damage.
+            Assert.Same(shot, GameContext.Pool.Spawn(prefab, centre + new Vector3(0f, 3f, -8f), Quaternion.identity));
+            projectile.Initialize(far, new DamageInfo(20f, DamageType.Normal, Team.Player, null), 20f, 0f, default, default, Quaternion.identity, 1f, 0.5f, 1f);
+            TestGame.Run("wait 0.1");
+            far.TakeDamage(new DamageInfo(500f, DamageType.Normal, Team.Player, null));
+            Vector3 stood = far.transform.position;
+            far.transform.position += new Vector3(0f, 0f, 20f);
+            TestGame.Run("wait 1");
+            Assert.False(shot.activeSelf);
+            Assert.True(Mathf.Abs(shot.transform.position.x - stood.x) < 0.6f && Mathf.Abs(shot.transform.position.z - stood.z) < 0.6f);
+        }
+
+        [Fact]
+        public void AUnitWithNoEnemyLeftWalksToTheLanesEndAndStrikesTheEnemyCore()
+        {
+            TestGame.Load("Map-Game");
+            Spawn("Hoplite", Team.Player, LaneId.Mid);
+            TestGame.Run("wait 27");
+            Assert.NotEqual("text AltarHealthText: 2000/2000", TestGame.Line("AltarHealthText"));
+            Assert.True(TestGame.Find<CoreStructure>("EnemyAltar").Entity.CurrentHealth < 2000f);
+        }
+
+        [Fact]
+        public void ASlowHoldsForItsDurationIsRefreshedByReapplyingAndThenExpires()
+        {
+            TestGame.Load("Map-Game");
+            UnitActor hoplite = Spawn("Hoplite", Team.Player, LaneId.Mid);
+            NavMeshAgent agent = hoplite.GetComponent<NavMeshAgent>();
+            UnitStatusController status = hoplite.GetComponent<UnitStatusController>();
+
+            status.ApplySlow(0.5f, 1f);
+            TestGame.Run("wait 0.6");
+            Assert.Equal(1.6f, agent.speed, 3);
+            status.ApplySlow(0.5f, 1f);
+            TestGame.Run("wait 0.6");
+            Assert.Equal(1.6f, agent.speed, 3);
+            TestGame.Run("wait 0.6");
+            Assert.Equal(3.2f, agent.speed, 3);
+        }
+    }
+}

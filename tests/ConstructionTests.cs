@@ -1,0 +1,199 @@
+using TorvoRa.NewGame;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Jobs 10-13: construction, buildings, forge research and towers, through the host's Map-Game.</summary>
+    public class ConstructionTests
+    {
+        private static int Gold => GameContext.Economy.Gold;
+
+        private static void Load(int extraGold)
+        {
+            TestGame.Load("Map-Game");
+            GameContext.Economy.AddGold(extraGold);
+        }
+
+        private static int Percent() => int.Parse(TestGame.Line("Percent").Split(' ')[2].TrimEnd('%'));
+
+        private static UnitActor Enemy(Vector3 position)
+        {
+            UnitActor unit = GameContext.UnitSpawner.Spawn(GameContext.Content.Units[0].Definition, Team.Enemy, LaneId.Mid);
+            unit.transform.position = position;
+            return unit;
+        }
+
+        [Fact]
+        public void A_mine_built_from_the_menu_is_paid_shows_its_ring_and_adds_miner_slots()
+        {
+            Load(0);
+            TestGame.Run("click PlayerBuildingSlot1");
+            Assert.Contains("image ConstructionMenuRoot", TestGame.Show());
+            int gold = Gold;
+            TestGame.Run("click Build_mine", "wait 2");
+            Assert.Equal(gold - 90, Gold);
+            Assert.Contains("СТРОЙКА 1", TestGame.Line("BuildersText"));
+            Assert.DoesNotContain("PlayerBuildingSlot1/Opportunity", TestGame.Show());
+            int first = Percent();
+            TestGame.Run("wait 2");
+            Assert.InRange(Percent(), first + 10, 99);
+
+            TestGame.Run("wait 5");
+            Assert.Same(TestGame.Find<ConstructionSlot>("PlayerBuildingSlot1").Occupant, TestGame.Find<BuildingRuntime>("mine@PlayerBuildingSlot1").gameObject);
+            Assert.Contains("entity mine@PlayerBuildingSlot1 Player Building 450/450", TestGame.Show());
+            Assert.Contains("ШАХТА 0/2", TestGame.Line("MinersText"));
+            Assert.Contains("СТРОЙКА 0", TestGame.Line("BuildersText"));
+        }
+
+        [Fact]
+        public void A_selected_barracks_shows_its_effects_and_upgrades_for_gold()
+        {
+            Load(400);
+            TestGame.Run("click PlayerBuildingSlot1", "click Build_barracks", "wait 11", "click barracks@PlayerBuildingSlot1");
+            Assert.Equal("text barracks@PlayerBuildingSlot1/Title: Казарма / Уровень 1", TestGame.Line("barracks@PlayerBuildingSlot1/Title"));
+            Assert.Contains("Мест жрецов: 1", TestGame.Line("barracks@PlayerBuildingSlot1/Effects"));
+            Assert.Contains("Улучшить: 150 золота", TestGame.Line("barracks@PlayerBuildingSlot1/UpgradeCost"));
+
+            int gold = Gold;
+            TestGame.Run("click barracks@PlayerBuildingSlot1/Upgrade");
+            Assert.Equal(gold - 150, Gold);
+            Assert.Contains("Уровень 2", TestGame.Line("barracks@PlayerBuildingSlot1/Title"));
+            Assert.Contains("Мест жрецов: 2", TestGame.Line("barracks@PlayerBuildingSlot1/Effects"));
+            Assert.Contains("Улучшить: 250 золота", TestGame.Line("barracks@PlayerBuildingSlot1/UpgradeCost"));
+            Assert.Contains("КАЗАРМА 0/2", TestGame.Line("TrainersText"));
+        }
+
+        [Fact]
+        public void Building_upgrades_are_refused_for_gold_max_level_the_forge_and_enemy_buildings()
+        {
+            Load(270);
+            TestGame.Run("click PlayerBuildingSlot1", "click Build_mine", "click PlayerBuildingSlot2", "click Build_forge", "wait 13");
+            TestGame.Run("click mine@PlayerBuildingSlot1", "click mine@PlayerBuildingSlot1/Upgrade", "click mine@PlayerBuildingSlot1/Upgrade");
+            Assert.Equal("text mine@PlayerBuildingSlot1/Reason: Не хватает золота", TestGame.Line("mine@PlayerBuildingSlot1/Reason"));
+            Assert.Contains("Уровень 2", TestGame.Line("mine@PlayerBuildingSlot1/Title"));
+
+            GameContext.Economy.AddGold(200);
+            TestGame.Run("click mine@PlayerBuildingSlot1/Upgrade");
+            Assert.Contains("Уровень 3", TestGame.Line("mine@PlayerBuildingSlot1/Title"));
+            Assert.Contains("Улучшение недоступно", TestGame.Line("mine@PlayerBuildingSlot1/UpgradeCost"));
+            int gold = Gold;
+            TestGame.Run("click mine@PlayerBuildingSlot1/Upgrade");
+            Assert.Contains("Максимальный уровень", TestGame.Line("mine@PlayerBuildingSlot1/Reason"));
+            Assert.Equal(gold, Gold);
+
+            TestGame.Run("click forge@PlayerBuildingSlot2", "click forge@PlayerBuildingSlot2/Upgrade");
+            Assert.Contains("Кузница улучшает армию", TestGame.Line("forge@PlayerBuildingSlot2/Reason"));
+            Assert.DoesNotContain("mine@PlayerBuildingSlot1/Title", TestGame.Show());
+
+            Assert.False(TestGame.Find<BuildingRuntime>("mine@EnemyBuildingSlot1").TryUpgrade(out string reason));
+            Assert.Equal("Здание недоступно", reason);
+        }
+
+        [Fact]
+        public void Forge_research_needs_the_forge_pays_its_rising_cost_and_raises_unit_damage()
+        {
+            Load(200);
+            UpgradeDefinition weapons = Resources.Load<UpgradeDefinition>("Upgrades/Weapons");
+            Assert.Contains("click Upgrade_weapons: not interactable", TestGame.Run("click Upgrade_weapons"));
+            Assert.False(GameContext.Upgrades.TryPurchase(weapons));
+            TestGame.Run("click PlayerBuildingSlot2", "click Build_forge", "wait 13", "click Unit_hopliteInfo");
+            Assert.Contains("Урон: 12", TestGame.Line("UnitInfoStats"));
+            Assert.Equal(1f, GameContext.Upgrades.GetUnitDamageMultiplier(UnitRole.Front));
+
+            int gold = Gold;
+            TestGame.Run("click Upgrade_weapons");
+            Assert.Equal(gold - 100, Gold);
+            Assert.Equal("text Upgrade_weaponsLevel: 1/3", TestGame.Line("Upgrade_weaponsLevel"));
+            Assert.Equal("text Upgrade_weaponsCost: 160", TestGame.Line("Upgrade_weaponsCost"));
+            Assert.Equal(1.1f, GameContext.Upgrades.GetUnitDamageMultiplier(UnitRole.Front), 3);
+            Assert.Equal(1f, GameContext.Upgrades.GetUnitDamageMultiplier(UnitRole.Support));
+            Assert.Contains("Урон: 12 → <color=#238B45>13", TestGame.Line("UnitInfoStats"));
+            Assert.Contains("+1", TestGame.Line("Unit_hopliteBadge"));
+            GameContext.Economy.AddGold(200);
+            GameContext.Economy.TrySpend(Gold - 159);
+            Assert.Contains("button Upgrade_weapons off", TestGame.Run("click Upgrade_weapons", "show"));
+            Assert.Equal(159, Gold);
+
+            GameContext.Economy.AddGold(1000);
+            TestGame.Run("click Upgrade_weapons", "click Upgrade_weapons");
+            Assert.Equal("text Upgrade_weaponsCost: MAX", TestGame.Line("Upgrade_weaponsCost"));
+            Assert.Contains("button Upgrade_weapons off", TestGame.Show());
+            Assert.False(GameContext.Upgrades.TryPurchase(weapons));
+        }
+
+        [Fact]
+        public void Towers_shoot_and_slow_enemy_units_in_range_and_a_destroyed_tower_frees_its_slot()
+        {
+            Load(200);
+            TestGame.Run("click PlayerTowerSlotMid", "click Build_archer_watch_tower", "click PlayerTowerSlotTop", "click Build_athena_obelisk", "wait 11");
+            UnitActor shot = Enemy(new Vector3(-27f, 0f, 4f));
+            UnitActor slowed = Enemy(new Vector3(-30f, 0f, 14f));
+            TestGame.Run("wait 1");
+            Assert.True(shot.Entity.CurrentHealth < shot.Entity.MaxHealth);
+            Assert.Equal(0.6f, slowed.GetComponent<UnitStatusController>().MoveSpeedMultiplier);
+
+            TowerActor tower = TestGame.Find<TowerActor>("archer_watch_tower@PlayerTowerSlotMid");
+            tower.Entity.TakeDamage(new DamageInfo(100000f, DamageType.Siege, Team.Enemy, null));
+            TestGame.Run("wait 0.2");
+            string show = TestGame.Show();
+            Assert.DoesNotContain("archer_watch_tower@PlayerTowerSlotMid", show);
+            Assert.Contains("image PlayerTowerSlotMid/Opportunity", show);
+            TestGame.Run("click PlayerTowerSlotMid", "click Build_archer_watch_tower");
+            Assert.True(TestGame.Find<ConstructionSlot>("PlayerTowerSlotMid").IsBusy);
+        }
+
+        [Fact]
+        public void A_building_option_is_off_while_our_own_one_of_its_kind_is_built_or_under_way()
+        {
+            Load(0);
+            TestGame.Run("wait 1", "click PlayerBuildingSlot1");
+            Assert.True(BuildService.IsBuildingKindPresentOrUnderConstruction(BuildingKind.Mine, Team.Enemy));
+            string show = TestGame.Show();
+            Assert.Contains("button Build_mine on", show);
+            Assert.Contains("button Build_statue off", show);
+
+            TestGame.Run("click Build_barracks", "click PlayerBuildingSlot2");
+            Assert.Contains("button Build_barracks off", TestGame.Show());
+            TestGame.Run("wait 11");
+            Assert.NotNull(EngineHost.FindInScene("barracks@PlayerBuildingSlot1"));
+            Assert.Contains("button Build_barracks off", TestGame.Show());
+        }
+
+        [Fact]
+        public void Refused_starts_charge_nothing_and_keep_no_builder()
+        {
+            Load(0);
+            int gold = Gold;
+            TestGame.Run("click PlayerBuildingSlot1", "click Build_archer_watch_tower");
+            Assert.Equal("text ConstructionReason: Место недоступно для этой постройки", TestGame.Line("ConstructionReason"));
+            TestGame.Run("click PlayerMineSlot", "click Build_barracks");
+            Assert.Equal("text ConstructionReason: Место недоступно для этой постройки", TestGame.Line("ConstructionReason"));
+
+            int free = GameContext.Followers.Available;
+            GameContext.Followers.TryLockBuilders(free);
+            TestGame.Run("click Build_mine");
+            Assert.Equal("text ConstructionReason: Нет свободного последователя для стройки", TestGame.Line("ConstructionReason"));
+            Assert.Equal(gold, Gold);
+            Assert.Equal(free, GameContext.Followers.BuildingLocked);
+
+            GameContext.Followers.ReleaseBuilders(free);
+            TestGame.Run("click Build_mine");
+            Assert.True(TestGame.Find<ConstructionSlot>("PlayerMineSlot").IsBusy);
+
+            var economy = new NoWorkers();
+            Assert.False(GameContext.Build.TryBuildEnemy(TestGame.Find<ConstructionSlot>("EnemyTowerSlotBottom"), GameContext.Content.WatchTower.Definition, 2, economy, out _));
+            Assert.Equal(110, economy.Refunded);
+        }
+
+        private sealed class NoWorkers : IConstructionEconomy
+        {
+            public int Refunded;
+            public bool TrySpendConstructionGold(int amount) => true;
+            public void RefundConstructionGold(int amount) => Refunded += amount;
+            public bool TryLockConstructionWorkers(int workers) => false;
+            public void ReleaseConstructionWorkers(int workers) { }
+            public void NotifyConstructionCompleted(BuildingDefinition building, TowerDefinition tower) { }
+        }
+    }
+}
