@@ -1,7 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using TMPro;
 using TorvoRa.NewGame;
 using UnityEngine;
@@ -149,23 +149,10 @@ namespace Host
 
             PointerEventData data = new PointerEventData(EventSystem.current);
             MonoBehaviour[] behaviours = button.GetComponents<MonoBehaviour>();
-            foreach (MonoBehaviour behaviour in behaviours)
-            {
-                if (behaviour.enabled && behaviour is IPointerEnterHandler enter) enter.OnPointerEnter(data);
-            }
-            foreach (MonoBehaviour behaviour in behaviours)
-            {
-                if (behaviour.enabled && behaviour is IPointerDownHandler down) down.OnPointerDown(data);
-            }
-            foreach (MonoBehaviour behaviour in behaviours)
-            {
-                if (behaviour.enabled && behaviour is IPointerUpHandler up) up.OnPointerUp(data);
-            }
-            foreach (MonoBehaviour behaviour in behaviours)
-            {
-                if (behaviour.enabled && behaviour is IPointerClickHandler click) click.OnPointerClick(data);
-            }
-
+            Send<IPointerEnterHandler>(behaviours, handler => handler.OnPointerEnter(data));
+            Send<IPointerDownHandler>(behaviours, handler => handler.OnPointerDown(data));
+            Send<IPointerUpHandler>(behaviours, handler => handler.OnPointerUp(data));
+            Send<IPointerClickHandler>(behaviours, handler => handler.OnPointerClick(data));
             if (button.interactable)
             {
                 button.onClick.Invoke();
@@ -173,6 +160,14 @@ namespace Host
             else
             {
                 output.WriteLine($"click {name}: not interactable");
+            }
+        }
+
+        private static void Send<T>(MonoBehaviour[] behaviours, Action<T> send)
+        {
+            foreach (MonoBehaviour behaviour in behaviours)
+            {
+                if (behaviour.enabled && behaviour is T handler) send(handler);
             }
         }
 
@@ -193,12 +188,12 @@ namespace Host
         }
 
         /// <summary>Prints the scene, its active UI, live combat entities, the camera and the clips started since the last show.</summary>
-        public static void Show(TextWriter output)
+        private static void Show(TextWriter output)
         {
             output.WriteLine("scene " + EngineHost.ActiveSceneName);
-            foreach (GameObject go in new List<GameObject>(EngineHost.SceneObjects))
+            foreach (GameObject go in EngineHost.SceneObjects)
             {
-                if (go == null || !go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy) continue;
                 TMP_Text text = go.GetComponent<TMP_Text>();
                 if (text != null && text.enabled && !string.IsNullOrEmpty(text.text))
                     output.WriteLine($"text {go.name}: {text.text.Replace("\r", "").Replace("\n", " / ")}");
@@ -222,15 +217,8 @@ namespace Host
             Camera camera = Camera.main;
             output.WriteLine("camera " + (camera != null ? Pos(camera.transform.position) : "none"));
             // Repeated clips are counted, in the order each first started.
-            List<string> clips = new List<string>();
-            Dictionary<string, int> counts = new Dictionary<string, int>();
-            foreach (string clip in EngineHost.TakeStartedClips())
-            {
-                if (!counts.ContainsKey(clip)) clips.Add(clip);
-                counts[clip] = counts.TryGetValue(clip, out int count) ? count + 1 : 1;
-            }
-
-            output.WriteLine("clips " + (clips.Count > 0 ? string.Join(", ", clips.ConvertAll(c => counts[c] > 1 ? c + " x" + counts[c] : c)) : "-"));
+            string clips = string.Join(", ", EngineHost.TakeStartedClips().GroupBy(c => c).Select(g => g.Count() > 1 ? g.Key + " x" + g.Count() : g.Key));
+            output.WriteLine("clips " + (clips.Length > 0 ? clips : "-"));
         }
 
         private static string Pos(Vector3 p)

@@ -122,14 +122,7 @@ namespace Host
             foreach (string path in UpgradePaths)
             {
                 UpgradeDefinition upgrade = Resources.Load<UpgradeDefinition>(path);
-                string name = "Upgrade_" + upgrade.Id;
-                UpgradeButton button = MakeButton(name, forge, null, null).gameObject.AddComponent<UpgradeButton>();
-                Set(button, "definition", upgrade);
-                Set(button, "icon", Img(name + "Icon", button.transform));
-                Set(button, "titleText", Text(name + "Title", button.transform));
-                Set(button, "descriptionText", Text(name + "Description", button.transform));
-                Set(button, "levelText", Text(name + "Level", button.transform));
-                Set(button, "costText", Text(name + "Cost", button.transform));
+                Set(MakeCard<UpgradeButton>("Upgrade_" + upgrade.Id, forge, "Title", "Description", "Level", "Cost"), "definition", upgrade);
             }
 
             GameObject result = Themed(Img("ResultRoot", hud.transform), theme, UiThemeSpriteRole.LargePanel).gameObject;
@@ -228,10 +221,7 @@ namespace Host
             Transform root = Themed(Img("UnitInfoRoot", panel.transform), theme, UiThemeSpriteRole.LargePanel).transform;
             Set(panel, "root", root.gameObject);
             Set(panel, "portrait", Img("UnitInfoPortrait", root));
-            foreach (string part in new[] { "name", "role", "description", "stats", "counters", "laneAndCount", "error" })
-            {
-                Set(panel, part + "Text", Text("UnitInfo" + char.ToUpperInvariant(part[0]) + part.Substring(1), root));
-            }
+            Texts(panel, "UnitInfo", root, "Name", "Role", "Description", "Stats", "Counters", "LaneAndCount", "Error");
 
             Button buy = MakeButton("UnitInfoBuyButton", root, null, null);
             Set(panel, "buyButton", buy);
@@ -243,17 +233,10 @@ namespace Host
         private static void MakeUnitCard(UnitDefinition definition, Transform parent, UnitInfoPanel info, GameUiTheme theme)
         {
             string name = "Unit_" + definition.Id;
-            Button card = MakeButton(name, parent, null, null);
-            Themed(card.GetComponent<Image>(), theme, UiThemeSpriteRole.UnitCard);
-            UnitQueueButton queue = card.gameObject.AddComponent<UnitQueueButton>();
-            Transform t = card.transform;
+            UnitQueueButton queue = MakeCard<UnitQueueButton>(name, parent, "Name", "Cost", "Count", "UpgradeBadge", "Unlock");
+            Themed(queue.GetComponent<Image>(), theme, UiThemeSpriteRole.UnitCard);
+            Transform t = queue.transform;
             Set(queue, "definition", definition);
-            Set(queue, "icon", Img(name + "Icon", t));
-            Set(queue, "nameText", Text(name + "Name", t));
-            Set(queue, "costText", Text(name + "Cost", t));
-            Set(queue, "countText", Text(name + "Count", t));
-            Set(queue, "upgradeBadgeText", Text(name + "Badge", t));
-            Set(queue, "unlockText", Text(name + "Unlock", t));
             Set(queue, "insufficientGoldVisual", Themed(Img(name + "NoGold", t), theme, UiThemeSpriteRole.ButtonDisabled).gameObject);
             Set(queue, "lockedVisual", Themed(Img(name + "Locked", t), theme, UiThemeSpriteRole.ButtonDisabled).gameObject);
             Set(queue, "infoButton", MakeButton(name + "Info", t, "?", null));
@@ -281,13 +264,9 @@ namespace Host
 
         private static void MakeBuildOption(ConstructionMenuController menu, Transform root, string field, Object definition, string id)
         {
-            string name = "Build_" + id;
-            BuildOptionButton option = MakeButton(name, root, null, null).gameObject.AddComponent<BuildOptionButton>();
+            BuildOptionButton option = MakeCard<BuildOptionButton>("Build_" + id, root, "Title", "Cost");
             Set(option, "menu", menu);
             Set(option, field, definition);
-            Set(option, "icon", Img(name + "Icon", option.transform));
-            Set(option, "titleText", Text(name + "Title", option.transform));
-            Set(option, "costText", Text(name + "Cost", option.transform));
         }
     }
 }

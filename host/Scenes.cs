@@ -141,6 +141,24 @@ namespace Host
             return image;
         }
 
+        /// <summary>Sets each "&lt;part&gt;Text" field (part lower-cased first) to a text named prefix + part.</summary>
+        private static void Texts(Component owner, string prefix, Transform parent, params string[] parts)
+        {
+            foreach (string part in parts)
+            {
+                Set(owner, char.ToLowerInvariant(part[0]) + part.Substring(1) + "Text", Text(prefix + part, parent));
+            }
+        }
+
+        /// <summary>A button carrying a T with its "icon" image and the given texts, all named after the button.</summary>
+        private static T MakeCard<T>(string name, Transform parent, params string[] texts) where T : Component
+        {
+            T card = MakeButton(name, parent, null, null).gameObject.AddComponent<T>();
+            Set(card, "icon", Img(name + "Icon", card.transform));
+            Texts(card, name, card.transform, texts);
+            return card;
+        }
+
         /// <summary>A Button with its Image, UiButtonFeedback, a "&lt;name&gt;Label" text and an inspector-style onClick listener.</summary>
         private static Button MakeButton(string name, Transform parent, string label, UnityAction onClick)
         {

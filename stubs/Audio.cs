@@ -51,7 +51,6 @@ namespace UnityEngine
 
         public void Play()
         {
-            if (clip is null) return;
             _playing = true;
             _startTime = Time.unscaledTime;
             StartedClips.Add(clip.name);

@@ -77,10 +77,7 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine)
         {
-            if (routine != null)
-            {
-                routine.done = true;
-            }
+            routine.done = true;
         }
     }
 

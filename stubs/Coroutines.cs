@@ -11,7 +11,6 @@ namespace UnityEngine
         internal readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         private readonly int _frame = Time.frameCount;
-        private Coroutine _waitFor;
         private double _until;
         private bool _realtime;
 
@@ -39,32 +38,30 @@ namespace UnityEngine
             return coroutine;
         }
 
-        // Once a frame after Update: resumes when the awaited thing is over; started this frame means not yet.
+        // Once a frame after Update: resumes when its wait is over; started this frame (appended during the pass too) means not yet.
         internal static void StepAll()
         {
-            foreach (var coroutine in Engine.Coroutines.ToArray())
+            for (int i = 0; i < Engine.Coroutines.Count; i++)
             {
+                var coroutine = Engine.Coroutines[i];
                 if (coroutine.done || coroutine._frame == Time.frameCount)
                 {
                     continue;
                 }
 
                 var owner = coroutine.owner;
-                if (owner.dying || owner.destroyed || !owner.gameObject.activeInHierarchy)
+                if (owner.destroyed || !owner.gameObject.activeInHierarchy)
                 {
                     coroutine.done = true;
                 }
-                else if (coroutine._waitFor != null ? coroutine._waitFor.done
-                         : (coroutine._realtime ? Time.unscaledD : Time.timeD) >= coroutine._until)
+                else if ((coroutine._realtime ? Time.unscaledD : Time.timeD) >= coroutine._until)
                 {
                     coroutine.Advance();
                 }
             }
-
-            Engine.Coroutines.RemoveAll(c => c.done);
         }
 
-        // Runs until the next wait; a yielded IEnumerator runs nested, a yielded Coroutine is waited for.
+        // Runs until the next wait; a yielded IEnumerator runs nested.
         private void Advance()
         {
             try
@@ -86,7 +83,6 @@ namespace UnityEngine
                         continue;
                     }
 
-                    _waitFor = current as Coroutine;
                     _realtime = current is WaitForSecondsRealtime;
                     _until = current is WaitForSeconds scaled ? Time.timeD + scaled.seconds
                         : current is WaitForSecondsRealtime real ? Time.unscaledD + real.seconds : 0d;

@@ -16,6 +16,7 @@ namespace UnityEngine
         internal static string SceneName;
 
         private static readonly List<Behaviour> s_behaviours = new List<Behaviour>();
+        private static readonly List<Behaviour> s_frame = new List<Behaviour>();
         private static readonly List<Behaviour> s_deferred = new List<Behaviour>();
         private static readonly List<KeyValuePair<Object, double>> s_destroys = new List<KeyValuePair<Object, double>>();
         private static readonly Dictionary<Type, int> s_orders = new Dictionary<Type, int>();
@@ -27,9 +28,15 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> SceneObjects => Objects.Where(g => !g.destroyed && !g.asset);
 
-        internal static IEnumerable<Component> ActiveComponents()
+        internal static IEnumerable<T> ActiveComponents<T>()
         {
-            return Components.Where(c => !c.destroyed && !c.gameObject.asset && c.gameObject.activeInHierarchy);
+            foreach (var component in Components)
+            {
+                if (component is T match && !component.destroyed && !component.gameObject.asset && component.gameObject.activeInHierarchy)
+                {
+                    yield return match;
+                }
+            }
         }
 
         // Behaviours are kept sorted by [DefaultExecutionOrder], then creation.
@@ -69,7 +76,7 @@ namespace UnityEngine
                 return;
             }
 
-            var batch = s_deferred.OrderBy(Order).ThenBy(b => b.id).ToArray();
+            var batch = s_deferred.OrderBy(Order).ToArray();
             s_deferred.Clear();
             foreach (var behaviour in batch)
             {
@@ -78,10 +85,7 @@ namespace UnityEngine
 
             foreach (var behaviour in batch)
             {
-                if (!behaviour.destroyed)
-                {
-                    Sync(behaviour);
-                }
+                Sync(behaviour);
             }
         }
 
@@ -169,9 +173,12 @@ namespace UnityEngine
             Boot();
             s_inFrame = true;
             Time.Advance(dt);
-            foreach (var behaviour in s_behaviours.ToArray())
+            // Behaviours added during the frame have not started, so they get no Update or LateUpdate until the next one.
+            s_frame.Clear();
+            s_frame.AddRange(s_behaviours);
+            foreach (var behaviour in s_frame)
             {
-                if (behaviour.live && !behaviour.started && !behaviour.gameObject.asset)
+                if (behaviour.live && !behaviour.started)
                 {
                     behaviour.started = true;
                     Call(behaviour, "Start");
@@ -208,9 +215,9 @@ namespace UnityEngine
 
         private static void Broadcast(string message)
         {
-            foreach (var behaviour in s_behaviours.ToArray())
+            foreach (var behaviour in s_frame)
             {
-                if (behaviour.live && behaviour.started && !behaviour.gameObject.asset)
+                if (behaviour.live && behaviour.started)
                 {
                     Call(behaviour, message);
                 }
@@ -219,16 +226,13 @@ namespace UnityEngine
 
         internal static void Destroy(Object obj, float delay)
         {
-            if (!(obj is null))
-            {
-                s_destroys.Add(new KeyValuePair<Object, double>(obj, Time.timeD + delay));
-            }
+            s_destroys.Add(new KeyValuePair<Object, double>(obj, Time.timeD + delay));
         }
 
         // OnDisable then OnDestroy for the subtree (or the one component); then it is null and detached.
         private static void DestroyNow(Object obj)
         {
-            if (obj == null || obj is Transform)
+            if (obj == null)
             {
                 return;
             }
@@ -236,12 +240,6 @@ namespace UnityEngine
             var component = obj as Component;
             var go = obj as GameObject;
             var parts = new List<Component>();
-            if (go is null && component is null)
-            {
-                obj.destroyed = true;
-                return;
-            }
-
             if (go is null)
             {
                 parts.Add(component);
@@ -280,10 +278,6 @@ namespace UnityEngine
             }
 
             parts.ForEach(c => c.destroyed = true);
-            foreach (var coroutine in Coroutines)
-            {
-                coroutine.done |= coroutine.owner.dying;
-            }
         }
 
         private static void Compact()
@@ -316,8 +310,6 @@ namespace UnityEngine
                 return;
             }
 
-            bool wasInFrame = s_inFrame;
-            s_inFrame = true;
             foreach (var root in SceneObjects.Where(g => g.transform.parent is null).ToArray())
             {
                 DestroyNow(root);
@@ -326,15 +318,8 @@ namespace UnityEngine
             Compact();
             SceneName = name;
             Hold();
-            try
-            {
-                build();
-            }
-            finally
-            {
-                Release();
-                s_inFrame = wasInFrame;
-            }
+            build();
+            Release();
         }
 
         // Once: the [RuntimeInitializeOnLoadMethod] statics of every loaded assembly that uses the engine (and of those they reference).
@@ -350,14 +335,7 @@ namespace UnityEngine
             Func<Assembly, bool> usesEngine = a => a.GetReferencedAssemblies().Any(r => r.Name == engine);
             foreach (var reference in AppDomain.CurrentDomain.GetAssemblies().Where(usesEngine).SelectMany(a => a.GetReferencedAssemblies()).ToArray())
             {
-                try
-                {
-                    Assembly.Load(reference);
-                }
-                catch (Exception)
-                {
-                    // Not loadable here; it cannot hold game code then.
-                }
+                Assembly.Load(reference);
             }
 
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(usesEngine).ToArray())

@@ -13,7 +13,7 @@ namespace UnityEngine
         public static string ActiveSceneName => Engine.SceneName;
 
         /// <summary>All scene objects, active or not, in creation order.</summary>
-        public static IEnumerable<GameObject> SceneObjects => Engine.SceneObjects.ToArray();
+        public static IEnumerable<GameObject> SceneObjects => Engine.SceneObjects;
 
         public static void RegisterScene(string name, Action build)
         {

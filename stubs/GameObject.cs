@@ -9,29 +9,20 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool asset;
-        internal bool activeSelfRaw = true;
 
         public GameObject(string name) : this(name, false)
         {
         }
 
-        /// <summary>Adds the listed components; a RectTransform in the list becomes the transform itself.</summary>
+        /// <summary>Adds the listed components in order; a RectTransform in the list becomes the transform itself.</summary>
         public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0)
         {
-            Engine.Hold();
-            try
+            foreach (var type in components)
             {
-                foreach (var type in components)
+                if (!typeof(Transform).IsAssignableFrom(type))
                 {
-                    if (!typeof(Transform).IsAssignableFrom(type))
-                    {
-                        AddComponent(type);
-                    }
+                    AddComponent(type);
                 }
-            }
-            finally
-            {
-                Engine.Release();
             }
         }
 
@@ -44,8 +35,8 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public bool activeSelf => activeSelfRaw;
-        public bool activeInHierarchy => activeSelfRaw && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeSelf { get; internal set; } = true;
+        public bool activeInHierarchy => activeSelf && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
         /// <summary>First active scene object with that name, else null.</summary>
         public static GameObject Find(string name)
@@ -55,12 +46,12 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            if (activeSelfRaw == value)
+            if (activeSelf == value)
             {
                 return;
             }
 
-            activeSelfRaw = value;
+            activeSelf = value;
             Engine.SyncTree(this);
         }
 
@@ -103,7 +94,7 @@ namespace UnityEngine
             {
                 foreach (var required in require.types)
                 {
-                    if (required != null && !typeof(Transform).IsAssignableFrom(required) && !components.Exists(required.IsInstanceOfType))
+                    if (!typeof(Transform).IsAssignableFrom(required) && !components.Exists(required.IsInstanceOfType))
                     {
                         AddComponent(required);
                     }

@@ -4,20 +4,17 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
     public class Object
     {
-        private static int s_nextId;
         private static readonly Type[] s_engineBases =
         {
             typeof(object), typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform),
             typeof(ScriptableObject)
         };
 
-        internal readonly int id = ++s_nextId;
         internal bool destroyed;
         internal string _name = "";
 
@@ -56,13 +53,7 @@ namespace UnityEngine
         /// <summary>Clone as a child of parent, keeping the original's local pose.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Clone(original, t =>
-            {
-                if (parent != null)
-                {
-                    t.SetParent(parent, false);
-                }
-            });
+            return (T)Clone(original, t => t.SetParent(parent, false));
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
@@ -76,24 +67,24 @@ namespace UnityEngine
 
         public static T FindFirstObjectByType<T>() where T : Object
         {
-            return Engine.ActiveComponents().OfType<T>().FirstOrDefault();
+            return Engine.ActiveComponents<T>().FirstOrDefault();
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
         {
-            return Engine.ActiveComponents().OfType<T>().ToArray();
+            return Engine.ActiveComponents<T>().ToArray();
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
         {
-            return Engine.ActiveComponents().OfType<T>().ToArray();
+            return Engine.ActiveComponents<T>().ToArray();
         }
 
-        // Clones a GameObject hierarchy (or a component's) with its components; messages wait until the copy is complete.
+        // Clones a GameObject hierarchy with its components (messages wait until the copy is complete), or an asset.
         private static Object Clone(Object original, Action<Transform> place)
         {
             var map = new Dictionary<Object, Object>();
-            var source = original as GameObject ?? (original as Component)?.gameObject;
+            var source = original as GameObject;
             if (source is null)
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
@@ -103,55 +94,45 @@ namespace UnityEngine
             }
 
             Engine.Hold();
-            try
+            var root = CloneTree(source, map);
+            foreach (var pair in map)
             {
-                var pairs = new List<KeyValuePair<object, object>>();
-                var root = CloneTree(source, null, map, pairs);
-                foreach (var pair in pairs)
+                if (!(pair.Key is GameObject))
                 {
                     CopyFields(pair.Key, pair.Value, map);
                 }
+            }
 
-                root.name = source.name + "(Clone)";
-                place(root.transform);
-                return map[original];
-            }
-            finally
-            {
-                Engine.Release();
-            }
+            root.name = source.name + "(Clone)";
+            place(root.transform);
+            Engine.Release();
+            return root;
         }
 
-        private static GameObject CloneTree(GameObject source, Transform parent, Dictionary<Object, Object> map,
-            List<KeyValuePair<object, object>> pairs)
+        private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
             var from = source.transform;
             var go = new GameObject(source._name, from is RectTransform);
             var to = go.transform;
-            go.activeSelfRaw = source.activeSelf;
+            go.activeSelf = source.activeSelf;
             map[source] = go;
             map[from] = to;
-            pairs.Add(new KeyValuePair<object, object>(from, to));
             to.localPosition = from.localPosition;
             to.localRotation = from.localRotation;
             to.localScale = from.localScale;
-            if (parent != null)
-            {
-                to._parent = parent;
-                parent.children.Add(to);
-            }
 
             foreach (var component in source.components.Skip(1))
             {
                 var copy = (Component)Activator.CreateInstance(component.GetType(), true);
                 go.Attach(copy);
                 map[component] = copy;
-                pairs.Add(new KeyValuePair<object, object>(component, copy));
             }
 
             foreach (var child in from.children)
             {
-                CloneTree(child.gameObject, to, map, pairs);
+                var copy = CloneTree(child.gameObject, map).transform;
+                copy._parent = to;
+                to.children.Add(copy);
             }
 
             return go;
@@ -241,9 +222,7 @@ namespace UnityEngine
                 return false;
             }
 
-            copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(type, true)
-                : RuntimeHelpers.GetUninitializedObject(type);
+            copy = Activator.CreateInstance(type, true);
             CopyFields(value, copy, map);
             return true;
         }

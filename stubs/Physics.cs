@@ -27,15 +27,15 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A box in world space; only BoxCollider gives it a size.</summary>
-    public class Collider : Component
+    /// <summary>A box in world space (BoxCollider is the only kind).</summary>
+    public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
         public Bounds bounds => WorldBounds();
 
-        internal virtual Bounds WorldBounds() => new Bounds(transform.position, Vector3.zero);
+        internal abstract Bounds WorldBounds();
 
         public Vector3 ClosestPoint(Vector3 position) => bounds.Clamp(position);
 

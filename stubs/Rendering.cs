@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine's renderers, cameras, canvases, animators, gizmos and screen (UnityEngine). Nothing is drawn; Unity itself is not rebuilt, just what this project's code calls.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     /// <summary>Draws nothing; its bounds are a local box around its transform.</summary>
@@ -8,31 +6,30 @@ namespace UnityEngine
     {
         /// <summary>The local box (1x1x1 at the pivot unless set; the Resources placeholder sets 1x2x1 centred at y 1).</summary>
         [SerializeField] internal Bounds localBounds = new Bounds(Vector3.zero, Vector3.one);
-        private Dictionary<int, Color> _colors = new Dictionary<int, Color>();
 
         public bool enabled { get; set; } = true;
         public Bounds bounds => Collider.WorldBox(transform, localBounds.center, localBounds.size);
 
-        public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.Colors = new Dictionary<int, Color>(_colors);
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => _colors = new Dictionary<int, Color>(properties.Colors);
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        {
+        }
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+        }
     }
 
+    /// <summary>Nothing is drawn, so colours set on it are dropped.</summary>
     public sealed class MaterialPropertyBlock
     {
-        internal Dictionary<int, Color> Colors = new Dictionary<int, Color>();
-
-        public void SetColor(int nameID, Color value) => Colors[nameID] = value;
+        public void SetColor(int nameID, Color value)
+        {
+        }
     }
 
     public class Shader : Object
     {
-        private static readonly Dictionary<string, int> Ids = new Dictionary<string, int>();
-
-        public static int PropertyToID(string name)
-        {
-            if (!Ids.TryGetValue(name, out int id)) Ids[name] = id = Ids.Count + 1;
-            return id;
-        }
+        public static int PropertyToID(string name) => Animator.StringToHash(name);
     }
 
     public class Camera : Behaviour
@@ -85,16 +82,11 @@ namespace UnityEngine
         public AnimatorControllerParameterType type;
     }
 
-    /// <summary>Plays nothing; parameters are kept as plain values.</summary>
+    /// <summary>Plays nothing: there are no controllers, so it has no parameters and parameter writes are dropped.</summary>
     public class Animator : Behaviour
     {
-        internal readonly Dictionary<int, float> Floats = new Dictionary<int, float>();
-        internal readonly Dictionary<int, bool> Bools = new Dictionary<int, bool>();
-        internal readonly HashSet<int> Triggers = new HashSet<int>();
-
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public bool applyRootMotion { get; set; }
-        /// <summary>Always empty: there are no controllers, so every parameter check fails.</summary>
         public AnimatorControllerParameter[] parameters { get; } = new AnimatorControllerParameter[0];
 
         /// <summary>A stable hash (FNV-1a), the same in every run.</summary>
@@ -105,10 +97,21 @@ namespace UnityEngine
             return (int)h;
         }
 
-        public void SetFloat(int id, float value) => Floats[id] = value;
-        public void SetBool(int id, bool value) => Bools[id] = value;
-        public void SetTrigger(int id) => Triggers.Add(id);
-        public void ResetTrigger(int id) => Triggers.Remove(id);
+        public void SetFloat(int id, float value)
+        {
+        }
+
+        public void SetBool(int id, bool value)
+        {
+        }
+
+        public void SetTrigger(int id)
+        {
+        }
+
+        public void ResetTrigger(int id)
+        {
+        }
     }
 
     /// <summary>Editor drawing only; does nothing.</summary>

@@ -11,8 +11,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// Resources/&lt;path&gt;.json fills a new T: keys are the serialized field names (public or [SerializeField], base classes
-    /// included; an auto-property's backing field by the property name). A string in an AudioClip, Sprite or GameObject
-    /// field names a blank placeholder; a string in another asset field is a Resources path. Loads are cached per path.
+    /// included). A string in an AudioClip, Sprite or GameObject field names a blank placeholder; a string in another asset
+    /// field is a Resources path. Loads are cached per path.
     /// </summary>
     public static class Resources
     {
@@ -36,37 +36,29 @@ namespace UnityEngine
                     Fill(asset, json.RootElement);
                 return asset;
             }
-            if (type.IsAssignableFrom(typeof(Sprite)) && File.Exists(file + ".png"))
+            if (type == typeof(Sprite) && File.Exists(file + ".png"))
                 return Loaded[path] = new Sprite { name = name };
             return null;
         }
 
         private static object Fill(object target, JsonElement json)
         {
-            for (var type = target.GetType(); type != null && type != typeof(object); type = type.BaseType)
+            for (var type = target.GetType(); type != null; type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute))) continue;
-                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
-                    // "<Icon>k__BackingField" of [field: SerializeField] Icon { get; } is keyed "Icon".
-                    string key = field.Name.StartsWith("<") ? field.Name.Substring(1, field.Name.IndexOf('>') - 1) : field.Name;
-                    if (json.TryGetProperty(key, out var value))
+                    if ((field.IsPublic || field.IsDefined(typeof(SerializeField))) && json.TryGetProperty(field.Name, out var value))
                         field.SetValue(target, Read(field.FieldType, value, field.GetValue(target)));
                 }
             }
-            if (target is Object asset && json.TryGetProperty("name", out var assetName) && assetName.ValueKind == JsonValueKind.String)
-                asset.name = assetName.GetString();
             return target;
         }
 
         private static object Read(Type type, JsonElement value, object current)
         {
-            if (value.ValueKind == JsonValueKind.Null) return type.IsValueType ? Activator.CreateInstance(type) : null;
             if (type == typeof(string)) return value.GetString();
             if (type == typeof(bool)) return value.GetBoolean();
-            if (type.IsEnum)
-                return value.ValueKind == JsonValueKind.String ? Enum.Parse(type, value.GetString()) : Enum.ToObject(type, value.GetInt64());
+            if (type.IsEnum) return Enum.Parse(type, value.GetString());
             if (type.IsPrimitive) return Convert.ChangeType(value.GetDouble(), type, CultureInfo.InvariantCulture);
             if (type.IsArray)
             {

@@ -31,14 +31,7 @@ namespace UnityEngine
         }
 
         /// <summary>World Euler angles, each in [0, 360).</summary>
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                var e = rotation.eulerAngles;
-                return new Vector3(Wrap(e.x), Wrap(e.y), Wrap(e.z));
-            }
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
@@ -84,32 +77,12 @@ namespace UnityEngine
                 localScale = new Vector3(worldScale.x / s.x, worldScale.y / s.y, worldScale.z / s.z);
             }
 
-            if (!(parent is null) && parent.gameObject.asset)
-            {
-                MarkAsset(this);
-            }
-
             Engine.SyncTree(gameObject);
         }
 
         private Vector3 LossyScale()
         {
             return _parent is null ? localScale : Vector3.Scale(_parent.LossyScale(), localScale);
-        }
-
-        private static void MarkAsset(Transform t)
-        {
-            t.gameObject.asset = true;
-            foreach (var child in t.children)
-            {
-                MarkAsset(child);
-            }
-        }
-
-        private static float Wrap(float angle)
-        {
-            angle %= 360f;
-            return angle < 0f ? angle + 360f : angle;
         }
     }
 

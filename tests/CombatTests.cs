@@ -9,13 +9,6 @@ namespace Tests
     /// <summary>Job 9, units in battle: units spawned on the Map-Game lanes walk, fight, heal, shoot and die.</summary>
     public class CombatTests
     {
-        private static UnitActor Spawn(string unit, Team team, LaneId lane)
-        {
-            UnitActor actor = GameContext.UnitSpawner.Spawn(Resources.Load<UnitDefinition>("Units/" + unit), team, lane);
-            Assert.NotNull(actor);
-            return actor;
-        }
-
         /// <summary>A bare combat entity with a 1x2x1 box, like a placeholder unit body.</summary>
         private static CombatEntity Dummy(Team team, Vector3 position, float armor = 0f, ArmorType armorType = ArmorType.Unarmored)
         {
@@ -29,15 +22,14 @@ namespace Tests
             return entity;
         }
 
-        private static string EntityLine(string show, string name) =>
-            show.Split('\n').FirstOrDefault(l => l.StartsWith("entity " + name + " "));
+        private static string EntityLine(string show, string name) => TestGame.Lines(show, "entity " + name + " ").FirstOrDefault();
 
         [Fact]
         public void OpposingUnitsOnALaneMeetFightAndTheFallenOneIsRemoved()
         {
             TestGame.Load("Map-Game");
-            UnitActor myrmidon = Spawn("Myrmidon", Team.Player, LaneId.Mid);
-            UnitActor hoplite = Spawn("Hoplite", Team.Enemy, LaneId.Mid);
+            UnitActor myrmidon = TestGame.Spawn("Myrmidon", Team.Player, LaneId.Mid);
+            UnitActor hoplite = TestGame.Spawn("Hoplite", Team.Enemy, LaneId.Mid);
             string hopliteName = hoplite.name;
 
             TestGame.Run("wait 14");
@@ -72,9 +64,9 @@ namespace Tests
         public void APriestHealsTheMostWoundedAllyInsteadOfAttacking()
         {
             TestGame.Load("Map-Game");
-            UnitActor priest = Spawn("Priest", Team.Player, LaneId.Top);
-            UnitActor badly = Spawn("Hoplite", Team.Player, LaneId.Top);
-            UnitActor lightly = Spawn("Hoplite", Team.Player, LaneId.Top);
+            UnitActor priest = TestGame.Spawn("Priest", Team.Player, LaneId.Top);
+            UnitActor badly = TestGame.Spawn("Hoplite", Team.Player, LaneId.Top);
+            UnitActor lightly = TestGame.Spawn("Hoplite", Team.Player, LaneId.Top);
             badly.enabled = false;
             lightly.enabled = false;
             badly.Entity.TakeDamage(new DamageInfo(60f, DamageType.Normal, Team.Enemy, null));
@@ -129,9 +121,8 @@ namespace Tests
         public void AUnitWithNoEnemyLeftWalksToTheLanesEndAndStrikesTheEnemyCore()
         {
             TestGame.Load("Map-Game");
-            Spawn("Hoplite", Team.Player, LaneId.Mid);
+            TestGame.Spawn("Hoplite", Team.Player, LaneId.Mid);
             TestGame.Run("wait 27");
-            Assert.NotEqual("text AltarHealthText: 2000/2000", TestGame.Line("AltarHealthText"));
             Assert.True(TestGame.Find<CoreStructure>("EnemyAltar").Entity.CurrentHealth < 2000f);
         }
 
@@ -139,7 +130,7 @@ namespace Tests
         public void ASlowHoldsForItsDurationIsRefreshedByReapplyingAndThenExpires()
         {
             TestGame.Load("Map-Game");
-            UnitActor hoplite = Spawn("Hoplite", Team.Player, LaneId.Mid);
+            UnitActor hoplite = TestGame.Spawn("Hoplite", Team.Player, LaneId.Mid);
             NavMeshAgent agent = hoplite.GetComponent<NavMeshAgent>();
             UnitStatusController status = hoplite.GetComponent<UnitStatusController>();
 

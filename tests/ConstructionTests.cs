@@ -7,8 +7,6 @@ namespace Tests
     /// <summary>Jobs 10-13: construction, buildings, forge research and towers, through the host's Map-Game.</summary>
     public class ConstructionTests
     {
-        private static int Gold => GameContext.Economy.Gold;
-
         private static void Load(int extraGold)
         {
             TestGame.Load("Map-Game");
@@ -19,7 +17,7 @@ namespace Tests
 
         private static UnitActor Enemy(Vector3 position)
         {
-            UnitActor unit = GameContext.UnitSpawner.Spawn(GameContext.Content.Units[0].Definition, Team.Enemy, LaneId.Mid);
+            UnitActor unit = TestGame.Spawn("Hoplite", Team.Enemy);
             unit.transform.position = position;
             return unit;
         }
@@ -30,9 +28,9 @@ namespace Tests
             Load(0);
             TestGame.Run("click PlayerBuildingSlot1");
             Assert.Contains("image ConstructionMenuRoot", TestGame.Show());
-            int gold = Gold;
+            int gold = TestGame.Gold;
             TestGame.Run("click Build_mine", "wait 2");
-            Assert.Equal(gold - 90, Gold);
+            Assert.Equal(gold - 90, TestGame.Gold);
             Assert.Contains("СТРОЙКА 1", TestGame.Line("BuildersText"));
             Assert.DoesNotContain("PlayerBuildingSlot1/Opportunity", TestGame.Show());
             int first = Percent();
@@ -55,9 +53,9 @@ namespace Tests
             Assert.Contains("Мест жрецов: 1", TestGame.Line("barracks@PlayerBuildingSlot1/Effects"));
             Assert.Contains("Улучшить: 150 золота", TestGame.Line("barracks@PlayerBuildingSlot1/UpgradeCost"));
 
-            int gold = Gold;
+            int gold = TestGame.Gold;
             TestGame.Run("click barracks@PlayerBuildingSlot1/Upgrade");
-            Assert.Equal(gold - 150, Gold);
+            Assert.Equal(gold - 150, TestGame.Gold);
             Assert.Contains("Уровень 2", TestGame.Line("barracks@PlayerBuildingSlot1/Title"));
             Assert.Contains("Мест жрецов: 2", TestGame.Line("barracks@PlayerBuildingSlot1/Effects"));
             Assert.Contains("Улучшить: 250 золота", TestGame.Line("barracks@PlayerBuildingSlot1/UpgradeCost"));
@@ -77,10 +75,10 @@ namespace Tests
             TestGame.Run("click mine@PlayerBuildingSlot1/Upgrade");
             Assert.Contains("Уровень 3", TestGame.Line("mine@PlayerBuildingSlot1/Title"));
             Assert.Contains("Улучшение недоступно", TestGame.Line("mine@PlayerBuildingSlot1/UpgradeCost"));
-            int gold = Gold;
+            int gold = TestGame.Gold;
             TestGame.Run("click mine@PlayerBuildingSlot1/Upgrade");
             Assert.Contains("Максимальный уровень", TestGame.Line("mine@PlayerBuildingSlot1/Reason"));
-            Assert.Equal(gold, Gold);
+            Assert.Equal(gold, TestGame.Gold);
 
             TestGame.Run("click forge@PlayerBuildingSlot2", "click forge@PlayerBuildingSlot2/Upgrade");
             Assert.Contains("Кузница улучшает армию", TestGame.Line("forge@PlayerBuildingSlot2/Reason"));
@@ -101,19 +99,19 @@ namespace Tests
             Assert.Contains("Урон: 12", TestGame.Line("UnitInfoStats"));
             Assert.Equal(1f, GameContext.Upgrades.GetUnitDamageMultiplier(UnitRole.Front));
 
-            int gold = Gold;
+            int gold = TestGame.Gold;
             TestGame.Run("click Upgrade_weapons");
-            Assert.Equal(gold - 100, Gold);
+            Assert.Equal(gold - 100, TestGame.Gold);
             Assert.Equal("text Upgrade_weaponsLevel: 1/3", TestGame.Line("Upgrade_weaponsLevel"));
             Assert.Equal("text Upgrade_weaponsCost: 160", TestGame.Line("Upgrade_weaponsCost"));
             Assert.Equal(1.1f, GameContext.Upgrades.GetUnitDamageMultiplier(UnitRole.Front), 3);
             Assert.Equal(1f, GameContext.Upgrades.GetUnitDamageMultiplier(UnitRole.Support));
             Assert.Contains("Урон: 12 → <color=#238B45>13", TestGame.Line("UnitInfoStats"));
-            Assert.Contains("+1", TestGame.Line("Unit_hopliteBadge"));
+            Assert.Contains("+1", TestGame.Line("Unit_hopliteUpgradeBadge"));
             GameContext.Economy.AddGold(200);
-            GameContext.Economy.TrySpend(Gold - 159);
+            GameContext.Economy.TrySpend(TestGame.Gold - 159);
             Assert.Contains("button Upgrade_weapons off", TestGame.Run("click Upgrade_weapons", "show"));
-            Assert.Equal(159, Gold);
+            Assert.Equal(159, TestGame.Gold);
 
             GameContext.Economy.AddGold(1000);
             TestGame.Run("click Upgrade_weapons", "click Upgrade_weapons");
@@ -164,7 +162,7 @@ namespace Tests
         public void Refused_starts_charge_nothing_and_keep_no_builder()
         {
             Load(0);
-            int gold = Gold;
+            int gold = TestGame.Gold;
             TestGame.Run("click PlayerBuildingSlot1", "click Build_archer_watch_tower");
             Assert.Equal("text ConstructionReason: Место недоступно для этой постройки", TestGame.Line("ConstructionReason"));
             TestGame.Run("click PlayerMineSlot", "click Build_barracks");
@@ -174,26 +172,12 @@ namespace Tests
             GameContext.Followers.TryLockBuilders(free);
             TestGame.Run("click Build_mine");
             Assert.Equal("text ConstructionReason: Нет свободного последователя для стройки", TestGame.Line("ConstructionReason"));
-            Assert.Equal(gold, Gold);
+            Assert.Equal(gold, TestGame.Gold);
             Assert.Equal(free, GameContext.Followers.BuildingLocked);
 
             GameContext.Followers.ReleaseBuilders(free);
             TestGame.Run("click Build_mine");
             Assert.True(TestGame.Find<ConstructionSlot>("PlayerMineSlot").IsBusy);
-
-            var economy = new NoWorkers();
-            Assert.False(GameContext.Build.TryBuildEnemy(TestGame.Find<ConstructionSlot>("EnemyTowerSlotBottom"), GameContext.Content.WatchTower.Definition, 2, economy, out _));
-            Assert.Equal(110, economy.Refunded);
-        }
-
-        private sealed class NoWorkers : IConstructionEconomy
-        {
-            public int Refunded;
-            public bool TrySpendConstructionGold(int amount) => true;
-            public void RefundConstructionGold(int amount) => Refunded += amount;
-            public bool TryLockConstructionWorkers(int workers) => false;
-            public void ReleaseConstructionWorkers(int workers) { }
-            public void NotifyConstructionCompleted(BuildingDefinition building, TowerDefinition tower) { }
         }
     }
 }

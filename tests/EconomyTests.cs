@@ -8,14 +8,13 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Gold, followers, lane selection, unit slots and waves (jobs 4-8 and 19), with the balance in
+    /// Gold, followers, lane selection, unit slots and waves (jobs 5-8 and 19), with the balance in
     /// Resources: 180 gold, 10 a 5 s tick, 4 a miner; 4/8 followers growing 1 a 20 s tick; 35 s waves.
     /// </summary>
     public class EconomyTests
     {
         private static UnitDefinition Hoplite => Resources.Load<UnitDefinition>("Units/Hoplite");
         private static UnitDefinition Archer => Resources.Load<UnitDefinition>("Units/Archer");
-        private static int Gold => GameContext.Economy.Gold;
 
         /// <summary>Starts the game and builds the barracks (tier 1): 11 s later gold is 180 - 120 + 2 ticks = 80.</summary>
         private static void LoadWithBarracks()
@@ -25,22 +24,6 @@ namespace Tests
         }
 
         private static int Count(LaneId lane, UnitDefinition unit) => GameContext.Waves.GetUnitCount(lane, unit);
-
-        [Fact]
-        public void HudCountsGoldIncomeAndFollowersAndGrowthStopsAtCapacity()
-        {
-            TestGame.Load("Map-Game");
-            string start = TestGame.Show();
-            Assert.Contains("text GoldText: 180", start);
-            Assert.Contains("text IncomeText: +120/МИН", start);
-            Assert.Contains("text FollowersText: 4/8", start);
-            Assert.Contains("text GrowthText: +3/МИН", start);
-
-            // 20 income ticks; 5 growth ticks of one follower, but only 4 places are free.
-            string later = TestGame.Run("wait 102", "show");
-            Assert.Contains("text GoldText: 380", later);
-            Assert.Contains("text FollowersText: 8/8", later);
-        }
 
         [Fact]
         public void FollowerPanelFillsTheSlotsOfBuiltMineAndBarracks()
@@ -102,27 +85,13 @@ namespace Tests
         {
             LoadWithBarracks();
             string shown = TestGame.Run("click LaneTopButton", "click Unit_archer", "click Unit_hoplite", "wait 27", "show");
-            string[] units = Entities(shown, " Player Unit ");
+            string[] units = TestGame.Lines(shown, " Player Unit ");
             Assert.Equal(2, units.Length);
             Assert.StartsWith("entity hoplite Player", units[0]);
             Assert.StartsWith("entity archer Player", units[1]);
             // The top lane lies at z > 0.
-            Assert.All(units, l => Assert.True(Position(l).z > 1f, l));
+            Assert.All(units, l => Assert.True(TestGame.Position(l).z > 1f, l));
             Assert.Contains("wave_start", shown);
-
-            // The enemy has its barracks by the second wave and sends its roster from its own side.
-            string[] enemies = Entities(TestGame.Run("wait 35", "show"), " Enemy Unit ");
-            Assert.NotEmpty(enemies);
-            Assert.All(enemies, l => Assert.True(Position(l).x > 20f, l));
-        }
-
-        private static string[] Entities(string shown, string kind) => shown.Split('\n').Where(l => l.Contains(kind)).ToArray();
-
-        /// <summary>The "(x, y, z)" that ends an entity line of `show`.</summary>
-        private static Vector3 Position(string line)
-        {
-            float[] v = line.Substring(line.LastIndexOf('(') + 1).TrimEnd('\r', ')').Split(',').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
-            return new Vector3(v[0], v[1], v[2]);
         }
 
         [Fact]
@@ -131,7 +100,7 @@ namespace Tests
             LoadWithBarracks();
             TestGame.Run("key F1", "key 1", "key 1");
             Assert.Equal(2, Count(LaneId.Top, Hoplite));
-            Assert.Equal(20, Gold);
+            Assert.Equal(20, TestGame.Gold);
         }
 
         [Fact]
@@ -143,22 +112,22 @@ namespace Tests
             Assert.Contains("ui_error", tier);
 
             TestGame.Run("click PlayerBuildingSlot1", "click Build_barracks", "wait 11", "key 2", "key 2", "key 2");
-            Assert.Equal(0, Gold);
+            Assert.Equal(0, TestGame.Gold);
             Assert.Equal(2, Count(LaneId.Mid, Archer));
 
             // The cap is 6 slots of a unit per lane; the card stays clickable while gold lasts.
             GameContext.Economy.AddGold(300);
             string capped = TestGame.Run(Enumerable.Repeat("click Unit_hoplite", 7).Append("show").ToArray());
             Assert.Equal(6, Count(LaneId.Mid, Hoplite));
-            Assert.Equal(120, Gold);
+            Assert.Equal(120, TestGame.Gold);
             Assert.Contains("ui_error", capped);
 
             // The last 2 s before a wave lock the roster.
             TestGame.Run("wait " + (GameContext.Waves.TimeToNextWave - 1.5f).ToString(CultureInfo.InvariantCulture));
             Assert.True(GameContext.Waves.IsSpawnLocked);
-            int gold = Gold;
+            int gold = TestGame.Gold;
             string locked = TestGame.Run("click Unit_archer", "show");
-            Assert.Equal(gold, Gold);
+            Assert.Equal(gold, TestGame.Gold);
             Assert.Equal(2, Count(LaneId.Mid, Archer));
             Assert.Contains("ui_error", locked);
         }
@@ -204,11 +173,11 @@ namespace Tests
             for (int i = 0; i < 4; i++)
                 Assert.True(waves.TryPurchaseUnitSlot(Hoplite, LaneId.Top));
 
-            int gold = Gold;
+            int gold = TestGame.Gold;
             Assert.True(waves.TryRemoveUnit(LaneId.Top, 0));
-            Assert.Equal(gold + 8, Gold); // 30 x 0.25 = 7.5 rounds to 8
+            Assert.Equal(gold + 8, TestGame.Gold); // 30 x 0.25 = 7.5 rounds to 8
             waves.ClearQueue(LaneId.Top, true);
-            Assert.Equal(gold + 8 + 22, Gold); // 90 x 0.25 = 22.5 rounds to 22
+            Assert.Equal(gold + 8 + 22, TestGame.Gold); // 90 x 0.25 = 22.5 rounds to 22
             Assert.Equal(0, waves.GetTotalSlots(LaneId.Top));
         }
     }

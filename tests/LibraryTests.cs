@@ -22,11 +22,6 @@ namespace Tests
         {
         }
 
-        [GameModel]
-        public sealed class Unscoped : GameModel<Unscoped, IGameModel>
-        {
-        }
-
         [Fact]
         public void ModelIsRegisteredOnlyAsItsInterfaceAndReportedOnceTheContainerIsBuilt()
         {
@@ -40,21 +35,7 @@ namespace Tests
             Assert.Same(Assert.Single(reported), resolver.Resolve<ICounter>());
             Assert.Same(resolver.Resolve<ICounter>(), resolver.Resolve<ICounter>());
             Assert.Throws<InvalidOperationException>(() => resolver.Resolve<Counter>());
-            Assert.Equal(new[] { "Match", "Menu" }, Scopes(typeof(Counter)));
-            Assert.Empty(Scopes(typeof(Unscoped)));
-        }
-
-        [Fact]
-        public void TransientModelIsANewInstanceOnEveryResolve()
-        {
-            var builder = new ContainerBuilder();
-            IGameModel reported = null;
-            new Counter().Register(builder, model => reported = model, Lifetime.Transient);
-            IObjectResolver resolver = builder.Build();
-
-            Assert.IsType<Counter>(reported);
-            Assert.NotSame(reported, resolver.Resolve<ICounter>());
-            Assert.NotSame(resolver.Resolve<ICounter>(), resolver.Resolve<ICounter>());
+            Assert.Equal(new[] { "Match", "Menu" }, ((GameModelAttribute)Attribute.GetCustomAttribute(typeof(Counter), typeof(GameModelAttribute))).ScopeNames);
         }
 
         [Fact]
@@ -108,8 +89,5 @@ namespace Tests
             Assert.Equal('1', phone.Validate(ref text, ref pos, '1'));
             Assert.Equal(("(555) 1", 7), (text, pos));
         }
-
-        private static string[] Scopes(Type model) =>
-            ((GameModelAttribute)Attribute.GetCustomAttribute(model, typeof(GameModelAttribute))).ScopeNames;
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Host;
 using TorvoRa.NewGame;
@@ -37,21 +36,14 @@ namespace Tests
         public void DifficultyButtonsChangeTheTextAndTheChoiceReachesTheEnemy()
         {
             TestGame.Load(Scenes.MenuScene);
-            try
+            foreach ((string button, string shown) in new[] { ("HardButton", "ТЯЖЁЛАЯ"), ("EasyButton", "ЛЁГКАЯ"), ("DifficultyButton", "ТЯЖЁЛАЯ") })
             {
-                foreach ((string button, string shown) in new[] { ("EasyButton", "ЛЁГКАЯ"), ("DifficultyButton", "ТЯЖЁЛАЯ"), ("DifficultyButton", "ЛЁГКАЯ"), ("HardButton", "ТЯЖЁЛАЯ") })
-                {
-                    TestGame.Run("click " + button);
-                    Assert.Equal("text DifficultyText: СЛОЖНОСТЬ ВРАГА: " + shown, TestGame.Line("DifficultyText"));
-                }
+                TestGame.Run("click " + button);
+                Assert.Equal("text DifficultyText: СЛОЖНОСТЬ ВРАГА: " + shown, TestGame.Line("DifficultyText"));
+            }
 
-                TestGame.Run("click StartButton", "wait 0.1");
-                Assert.Equal(EnemyDifficulty.Hard, GameContext.EnemyWaves.Difficulty);
-            }
-            finally
-            {
-                EnemyDifficultyPreference.Current = EnemyDifficulty.Easy;
-            }
+            TestGame.Run("click StartButton", "wait 0.1");
+            Assert.Equal(EnemyDifficulty.Hard, GameContext.EnemyWaves.Difficulty);
         }
 
         [Fact]
@@ -72,6 +64,7 @@ namespace Tests
             Assert.Contains("text MasterValue: 25%", settings);
             Assert.Contains("text MusicValue: 50%", settings);
             Assert.Contains("text SfxValue: 76%", settings);
+            // The defaults back, for the tests after.
             TestGame.Run("slider MasterSlider 1", "slider MusicSlider 0.8", "slider SfxSlider 0.9");
         }
 
@@ -81,25 +74,28 @@ namespace Tests
             TestGame.Load(Scenes.GameScene);
             Assert.True(GameContext.IsReady && GameContext.Match.IsRunning);
             string start = TestGame.Show();
-            Assert.Matches(@"text GoldText: \d+\n", start);
-            Assert.Matches(@"text IncomeText: \+\d+/МИН", start);
-            Assert.Matches(@"text FollowersText: \d+/\d+", start);
-            Assert.Matches(@"text GrowthText: \+[\d.]+/МИН", start);
+            Assert.Contains("text GoldText: 180\n", start);
+            Assert.Contains("text IncomeText: +120/МИН", start);
+            Assert.Contains("text FollowersText: 4/8", start);
+            Assert.Contains("text GrowthText: +3/МИН", start);
             Assert.Contains("text MatchTimerText: КОНЕЦ 10:00", start);
-            Assert.Matches(@"text WaveTimerText: СЛЕД. ВОЛНА \d\d:\d\d", start);
+            Assert.Contains("text WaveTimerText: СЛЕД. ВОЛНА 00:35", start);
             Assert.Contains("text BaseHealthText: 2000/2000", start);
             Assert.Contains("text AltarHealthText: 2000/2000", start);
 
-            string[] moving = { "GoldText", "FollowersText", "WaveTimerText", "BaseHealthText" };
-            string[] before = moving.Select(TestGame.Line).ToArray();
+            // An income tick of 10 is 5 s and a growth tick of 1 follower 20 s.
             Hit(GameContext.Match.PlayerBase, 100f);
-            // An income tick is 5 s and a growth tick 20 s.
-            TestGame.Run("wait 21");
-            Assert.Equal("text MatchTimerText: КОНЕЦ 09:39", TestGame.Line("MatchTimerText"));
-            for (int i = 0; i < moving.Length; i++)
-            {
-                Assert.NotEqual(before[i], TestGame.Line(moving[i]));
-            }
+            string later = TestGame.Run("wait 21", "show");
+            Assert.Contains("text GoldText: 220\n", later);
+            Assert.Contains("text FollowersText: 5/8", later);
+            Assert.Contains("text MatchTimerText: КОНЕЦ 09:39", later);
+            Assert.Contains("text WaveTimerText: СЛЕД. ВОЛНА 00:14", later);
+            // 100 Siege on Fortified armour 5: 100 x 1.5 - 5.
+            Assert.Contains("text BaseHealthText: 1855/2000", later);
+
+            // Growth stops at capacity: 5 ticks by 102 s, but only 4 places were free.
+            TestGame.Run("wait 81");
+            Assert.Equal("text FollowersText: 8/8", TestGame.Line("FollowersText"));
         }
 
         [Fact]

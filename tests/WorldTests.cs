@@ -11,19 +11,18 @@ using Xunit;
 namespace Tests
 {
     /// <summary>Enemy AI, outposts, camera, battle ambience and the HUD's look (jobs 14, 15, 16, 18, 20).</summary>
-    public class WorldTests : IDisposable
+    public class WorldTests
     {
-        // The difficulty is kept across tests; put the default back.
-        public void Dispose() => EnemyDifficultyPreference.Current = EnemyDifficulty.Easy;
-
         [Fact]
         public void EnemyBuildsMineAndBarracksAndSendsItsBoughtSlotsEachWaveSpendingFasterOnHard()
         {
-            int easy = EnemyUnitsAfterTwoWaves("Easy", out string show);
+            string[] easy = EnemyUnitsAfterTwoWaves("Easy", out string show);
             Assert.Contains("entity mine@EnemyBuildingSlot1 Enemy Building", show);
             Assert.Contains("entity barracks@EnemyBuildingSlot2 Enemy Building", show);
-            int hard = EnemyUnitsAfterTwoWaves("Hard", out _);
-            Assert.True(easy > 0 && hard > easy, $"easy {easy}, hard {hard}");
+            // Sent from its own half of the map, x > 0.
+            Assert.All(easy, l => Assert.True(TestGame.Position(l).x > 0f, l));
+            int hard = EnemyUnitsAfterTwoWaves("Hard", out _).Length;
+            Assert.True(easy.Length > 0 && hard > easy.Length, $"easy {easy.Length}, hard {hard}");
         }
 
         [Fact]
@@ -72,7 +71,6 @@ namespace Tests
         [Fact]
         public void EnemyReserveIsLoweredEarlyAndACommitKeepsTheReserveBack()
         {
-            EnemyDifficultyPreference.Current = EnemyDifficulty.Easy;
             TestGame.Load("Map-Game");
             EnemyWaveDirector ai = TestGame.First<EnemyWaveDirector>();
             ai.enabled = false;
@@ -187,11 +185,11 @@ namespace Tests
             TestGame.Run("click " + difficulty + "Button", "click StartButton");
         }
 
-        private static int EnemyUnitsAfterTwoWaves(string difficulty, out string show)
+        private static string[] EnemyUnitsAfterTwoWaves(string difficulty, out string show)
         {
             StartMatch(difficulty);
             show = TestGame.Run("wait 75", "show");
-            return show.Split('\n').Count(line => line.Contains(" Enemy Unit "));
+            return TestGame.Lines(show, " Enemy Unit ");
         }
 
         private static string Capacity() => TestGame.Line("FollowersText").Split('/')[1];
@@ -217,11 +215,10 @@ namespace Tests
 
         private static List<UnitActor> Spawn(Team team, int count, Vector3 at)
         {
-            UnitDefinition hoplite = GameContext.Content.Units[0].Definition;
             List<UnitActor> units = new List<UnitActor>();
             for (int i = 0; i < count; i++)
             {
-                UnitActor unit = GameContext.UnitSpawner.Spawn(hoplite, team, LaneId.Mid);
+                UnitActor unit = TestGame.Spawn("Hoplite", team);
                 unit.transform.position = at + new Vector3(0f, 0f, 0.6f * i);
                 units.Add(unit);
             }

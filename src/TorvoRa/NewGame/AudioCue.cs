@@ -31,15 +31,15 @@ namespace TorvoRa.NewGame
         }
 
         public float EffectiveVolume => volume > 0f ? volume : 1f;
-        public float SpatialBlend => Mathf.Clamp01(spatialBlend);
+        public float SpatialBlend => spatialBlend;
         public float EffectiveMinDistance => minDistance > 0f ? minDistance : 2f;
-        public float EffectiveMaxDistance => Mathf.Max(EffectiveMinDistance, maxDistance > 0f ? maxDistance : 30f);
+        public float EffectiveMaxDistance => maxDistance > 0f ? maxDistance : 30f;
 
         /// <summary>A random clip of the set; null when there is none.</summary>
         public AudioClip PickClip()
         {
             if (clips == null || clips.Length == 0) return null;
-            int index = Mathf.Min(clips.Length - 1, (int)(UnityEngine.Random.value * clips.Length));
+            int index = Mathf.Min(clips.Length - 1, (int)(Random.value * clips.Length));
             return clips[index];
         }
 
@@ -48,7 +48,7 @@ namespace TorvoRa.NewGame
         {
             float low = minPitch > 0f ? minPitch : 1f;
             float high = maxPitch > low ? maxPitch : low;
-            return low + (high - low) * UnityEngine.Random.value;
+            return low + (high - low) * Random.value;
         }
     }
 }

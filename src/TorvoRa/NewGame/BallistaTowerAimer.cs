@@ -43,7 +43,7 @@ namespace TorvoRa.NewGame
         public void AimImmediately(CombatEntity target)
         {
             _target = target;
-            if (_yawPart != null && TryGetAimRotation(target, out var rotation))
+            if (TryGetAimRotation(target, out var rotation))
             {
                 _yawPart.rotation = rotation;
             }
@@ -54,7 +54,6 @@ namespace TorvoRa.NewGame
         /// </summary>
         public bool IsAimedAt(CombatEntity target, float toleranceDegrees)
         {
-            if (_yawPart == null || target == null) return false;
             Vector3 direction = target.transform.position - _yawPart.position;
             Vector3 forward = _yawPart.forward;
             if (direction.x * direction.x + direction.z * direction.z < 0.0001f) return true;
@@ -65,7 +64,7 @@ namespace TorvoRa.NewGame
 
         private void Update()
         {
-            if (_yawPart == null || _target == null || !_target.IsAlive) return;
+            if (_target == null || !_target.IsAlive) return;
             if (TryGetAimRotation(_target, out var rotation))
             {
                 _yawPart.rotation = Quaternion.RotateTowards(_yawPart.rotation, rotation, turnSpeed * Time.deltaTime);
@@ -75,7 +74,6 @@ namespace TorvoRa.NewGame
         private bool TryGetAimRotation(CombatEntity target, out Quaternion rotation)
         {
             rotation = Quaternion.identity;
-            if (target == null) return false;
             Vector3 direction = target.transform.position - _yawPart.position;
             direction.y = 0f;
             if (direction.sqrMagnitude < 0.0001f) return false;

@@ -15,15 +15,24 @@ namespace TorvoRa.NewGame
         [SerializeField] private float slotClickHeight = 2f;
         [SerializeField] private float slotMarkerHeight = 2.7f;
 
+        private static readonly IConstructionEconomy PlayerEconomy = new PlayerConstructionEconomy();
+
+        private ConstructionSlot[] _slots;
+
+        /// <summary>
+        /// The scene's slots, found once, so the kind queries polled by the build buttons and the AI
+        /// need no scene search (BuildingRuntime's registry does the same for built ones).
+        /// </summary>
+        private ConstructionSlot[] Slots => _slots ??= FindObjectsByType<ConstructionSlot>(FindObjectsSortMode.None);
+
         /// <summary>
         /// Sizes every scene slot's click box and places its build marker and progress ring, once.
         /// </summary>
         private void Start()
         {
-            ConstructionSlot[] slots = FindObjectsByType<ConstructionSlot>(FindObjectsSortMode.None);
-            for (int i = 0; i < slots.Length; i++)
+            for (int i = 0; i < Slots.Length; i++)
             {
-                slots[i].ConfigureInteraction(slotClickRadius, slotClickHeight, slotMarkerHeight);
+                Slots[i].ConfigureInteraction(slotClickRadius, slotClickHeight, slotMarkerHeight);
             }
         }
 
@@ -41,8 +50,12 @@ namespace TorvoRa.NewGame
             {
                 return true;
             }
+            if (GameContext.Build == null)
+            {
+                return false;
+            }
 
-            ConstructionSlot[] slots = FindObjectsByType<ConstructionSlot>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
+            ConstructionSlot[] slots = GameContext.Build.Slots;
             for (int i = 0; i < slots.Length; i++)
             {
                 ConstructionJob job = slots[i].CurrentJob;
@@ -57,7 +70,7 @@ namespace TorvoRa.NewGame
 
         public bool TryBuildPlayer(ConstructionSlot slot, BuildingDefinition building, TowerDefinition tower, out string reason)
         {
-            return TryStart(slot, building, building == null ? tower : null, 1, Team.Player, null, out reason);
+            return TryStart(slot, building, tower, 1, Team.Player, null, out reason);
         }
 
         public bool TryBuildEnemy(ConstructionSlot slot, BuildingDefinition building, int workers, IConstructionEconomy economy, out string reason)
@@ -107,38 +120,22 @@ namespace TorvoRa.NewGame
             int cost = building != null ? building.GoldCost : tower.GoldCost;
             // The AI always locks at least one worker, so its job counts at least one too.
             workers = Mathf.Max(1, workers);
-            if (economy != null)
+            IConstructionEconomy payer = economy ?? PlayerEconomy;
+            if (!payer.TrySpendConstructionGold(cost))
             {
-                if (!economy.TrySpendConstructionGold(cost))
-                {
-                    reason = "ИИ не хватает золота";
-                    return false;
-                }
-                if (!economy.TryLockConstructionWorkers(workers))
-                {
-                    economy.RefundConstructionGold(cost);
-                    reason = "ИИ не хватает строителей";
-                    return false;
-                }
+                reason = economy != null ? "ИИ не хватает золота" : "Не хватает золота";
+                return false;
             }
-            else
+            if (!payer.TryLockConstructionWorkers(workers))
             {
-                if (GameContext.Economy == null || !GameContext.Economy.TrySpend(cost))
-                {
-                    reason = "Не хватает золота";
-                    return false;
-                }
-                if (GameContext.Followers == null || !GameContext.Followers.TryLockBuilders(workers))
-                {
-                    GameContext.Economy.AddGold(cost);
-                    reason = "Нет свободного последователя для стройки";
-                    return false;
-                }
+                payer.RefundConstructionGold(cost);
+                reason = economy != null ? "ИИ не хватает строителей" : "Нет свободного последователя для стройки";
+                return false;
             }
 
             // Build time is divided among the workers, e.g. 20 s with 2 workers takes 10 s.
             float seconds = building != null ? building.BuildSeconds : tower.BuildSeconds;
-            var job = new ConstructionJob(slot, workers, cost, Mathf.Max(0f, seconds) / workers, building, tower, team, economy);
+            var job = new ConstructionJob(slot, workers, cost, seconds / workers, building, tower, team, economy);
             slot.SetJob(job);
             slot.SetProgress(0f);
             job.Routine = StartCoroutine(RunJob(job, prefab));
@@ -241,33 +238,34 @@ namespace TorvoRa.NewGame
             }
 
             slot.Complete(instance);
-            ReleaseBuilders(job);
-            job.ExternalEconomy?.NotifyConstructionCompleted(job.Building, job.Tower);
+            IConstructionEconomy payer = job.ExternalEconomy ?? PlayerEconomy;
+            payer.ReleaseConstructionWorkers(job.Workers);
+            payer.NotifyConstructionCompleted(job.Building, job.Tower);
         }
 
         private static void Refund(ConstructionJob job)
         {
-            if (job.ExternalEconomy != null)
-            {
-                job.ExternalEconomy.RefundConstructionGold(job.GoldPaid);
-            }
-            else
-            {
-                GameContext.Economy?.AddGold(job.GoldPaid);
-            }
-
-            ReleaseBuilders(job);
+            IConstructionEconomy payer = job.ExternalEconomy ?? PlayerEconomy;
+            payer.RefundConstructionGold(job.GoldPaid);
+            payer.ReleaseConstructionWorkers(job.Workers);
         }
 
-        private static void ReleaseBuilders(ConstructionJob job)
+        /// <summary>
+        /// The player's gold and builder followers behind the AI's construction-economy interface,
+        /// so both teams take one path; player jobs still carry no external economy.
+        /// </summary>
+        private sealed class PlayerConstructionEconomy : IConstructionEconomy
         {
-            if (job.ExternalEconomy != null)
+            public bool TrySpendConstructionGold(int amount) => GameContext.Economy != null && GameContext.Economy.TrySpend(amount);
+
+            public void RefundConstructionGold(int amount) => GameContext.Economy?.AddGold(amount);
+
+            public bool TryLockConstructionWorkers(int workers) => GameContext.Followers != null && GameContext.Followers.TryLockBuilders(workers);
+
+            public void ReleaseConstructionWorkers(int workers) => GameContext.Followers?.ReleaseBuilders(workers);
+
+            public void NotifyConstructionCompleted(BuildingDefinition building, TowerDefinition tower)
             {
-                job.ExternalEconomy.ReleaseConstructionWorkers(job.Workers);
-            }
-            else
-            {
-                GameContext.Followers?.ReleaseBuilders(job.Workers);
             }
         }
     }

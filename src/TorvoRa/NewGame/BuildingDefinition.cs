@@ -48,7 +48,7 @@ namespace TorvoRa.NewGame
 
         private static int At(int[] values, int level)
         {
-            if (values == null || values.Length == 0) return 0;
+            if (values.Length == 0) return 0;
             return values[Mathf.Clamp(level - 1, 0, values.Length - 1)];
         }
     }

@@ -16,7 +16,6 @@ namespace TorvoRa.NewGame
 
         private BuildingRuntime _building;
         private GameObject _root;
-        private Button _upgradeButton;
         private TMP_Text _titleText;
         private TMP_Text _effectText;
         private TMP_Text _upgradeText;
@@ -38,11 +37,6 @@ namespace TorvoRa.NewGame
 
         private void OnBuildingSelected(BuildingRuntime selected)
         {
-            if (_root == null)
-            {
-                return;
-            }
-
             bool show = selected == _building;
             if (show)
             {
@@ -60,22 +54,12 @@ namespace TorvoRa.NewGame
 
         private void Upgrade()
         {
-            if (_building == null)
-            {
-                return;
-            }
-
             // A successful upgrade refreshes through LevelChanged.
             _reasonText.text = _building.TryUpgrade(out string reason) ? string.Empty : reason;
         }
 
         private void Refresh()
         {
-            if (_building == null || _building.Definition == null || _root == null)
-            {
-                return;
-            }
-
             _titleText.text = $"{_building.Definition.DisplayName}\nУровень {_building.Level}";
             _effectText.text = _building.GetEffectSummary();
             // The button stays clickable at the top level too, so a refusal shows its reason.
@@ -111,8 +95,7 @@ namespace TorvoRa.NewGame
 
             GameObject upgrade = CreateChild(prefix + "/Upgrade", typeof(Image), new Vector2(0.1f, 0.04f), new Vector2(0.9f, 0.26f));
             upgrade.GetComponent<Image>().color = new Color(0.15f, 0.40f, 1.0f);
-            _upgradeButton = upgrade.AddComponent<Button>();
-            _upgradeButton.onClick.AddListener(Upgrade);
+            upgrade.AddComponent<Button>().onClick.AddListener(Upgrade);
             _upgradeText = CreateText(prefix + "/UpgradeCost", Vector2.zero, Vector2.one, 22f);
             _upgradeText.transform.SetParent(upgrade.transform, false);
         }
@@ -148,11 +131,7 @@ namespace TorvoRa.NewGame
                 _building.LevelChanged -= OnLevelChanged;
             }
 
-            if (_upgradeButton != null)
-            {
-                _upgradeButton.onClick.RemoveListener(Upgrade);
-            }
-
+            // The button goes with the panel, and its listener with it.
             if (_root != null)
             {
                 Destroy(_root);

@@ -10,7 +10,7 @@ namespace TorvoRa.NewGame
     {
         public static bool TryOpen(ConstructionSlot slot)
         {
-            if (slot == null || !slot.TryInteract())
+            if (!slot.TryInteract())
             {
                 return false;
             }

@@ -56,13 +56,10 @@ namespace TorvoRa.NewGame
 
         public void ReleaseMeleeAttackPoint(UnitActor unit)
         {
-            if (unit is null || !_meleeSlots.TryGetValue(unit, out int slot))
+            if (_meleeSlots.Remove(unit, out int slot))
             {
-                return;
+                _slotUsers[slot]--;
             }
-
-            _meleeSlots.Remove(unit);
-            _slotUsers[slot]--;
         }
 
         private int ChooseSlot(Vector3 from)

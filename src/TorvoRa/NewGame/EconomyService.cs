@@ -13,7 +13,6 @@ namespace TorvoRa.NewGame
         private FollowerService _followers;
         private int _ownedOutposts;
         private float _incomeTimer;
-        private bool _initialized;
 
         public int Gold { get; private set; }
         public int CurrentIncomePerTick { get; private set; }
@@ -26,11 +25,6 @@ namespace TorvoRa.NewGame
         /// </summary>
         public void Initialize(GameBalanceConfig balance, FollowerService followers)
         {
-            if (_followers != null)
-            {
-                _followers.Changed -= RefreshIncome;
-            }
-
             _balance = balance;
             _followers = followers;
             if (_followers != null)
@@ -38,18 +32,16 @@ namespace TorvoRa.NewGame
                 _followers.Changed += RefreshIncome;
             }
 
-            _ownedOutposts = 0;
             // The same fallbacks as the AI when no balance is set: 180 gold, a tick every 5 s.
             _incomeTimer = balance != null ? balance.IncomeTickSeconds : 5f;
             Gold = balance != null ? balance.StartGold : 180;
-            _initialized = true;
             GoldChanged?.Invoke(Gold);
             RefreshIncome();
         }
 
         private void Update()
         {
-            if (!_initialized || _balance == null || GameContext.Match == null || !GameContext.Match.IsRunning)
+            if (_balance == null || GameContext.Match == null || !GameContext.Match.IsRunning)
             {
                 return;
             }

@@ -16,9 +16,6 @@ namespace TorvoRa.NewGame
         private int _baseCapacity;
         private int _outposts;
         private int _capacityBonus;
-        private int _mining;
-        private int _training;
-        private bool _initialized;
 
         /// <summary>
         /// Each player-owned outpost adds followers on top of the base count.
@@ -28,15 +25,34 @@ namespace TorvoRa.NewGame
         /// Never below the current total, so free capacity is zero at worst.
         /// </summary>
         public int Capacity => Mathf.Max(Total, _baseCapacity + _capacityBonus + _outposts * OutpostFollowerBonus);
-        public int Available => Mathf.Max(0, Total - _mining - _training - BuildingLocked);
-        public int Mining => _mining;
+        public int Available => Mathf.Max(0, Total - Mining - Training - BuildingLocked);
+        public int Mining { get; private set; }
         public int MinerSlots { get; private set; }
-        public int Training => _training;
+        public int Training { get; private set; }
         public int TrainerSlots { get; private set; }
         public int BuildingLocked { get; private set; }
         public int GrowthBonusPerTick { get; private set; }
-        public float UnitSpawnDelayMultiplier => GetTrainerMultiplier();
-        public float WaveIntervalMultiplier => GetTrainerMultiplier();
+
+        /// <summary>
+        /// The AI's formula: each trainer cuts the delay by TrainerSpeedBonusPerFollower, up to
+        /// MaxWaveIntervalReduction, and the multiplier never falls below 0.4.
+        /// </summary>
+        public float UnitSpawnDelayMultiplier
+        {
+            get
+            {
+                if (_balance == null)
+                {
+                    return 1f;
+                }
+
+                float reduction = Mathf.Min(_balance.MaxWaveIntervalReduction, Training * _balance.TrainerSpeedBonusPerFollower);
+                return Mathf.Clamp(1f - reduction, 0.4f, 1f);
+            }
+        }
+
+        /// <summary>The player's trainers shorten the wave timer as much as the spawn spacing.</summary>
+        public float WaveIntervalMultiplier => UnitSpawnDelayMultiplier;
         private int OutpostFollowerBonus => _balance != null ? _balance.OutpostFollowerBonus : 1;
 
         public event Action Changed;
@@ -49,21 +65,12 @@ namespace TorvoRa.NewGame
             _baseFollowers = balance != null ? balance.StartFollowers : 4;
             _baseCapacity = balance != null ? balance.StartFollowerCapacity : 8;
             _growthTimer = balance != null ? balance.FollowerGrowthIntervalSeconds : 20f;
-            _outposts = 0;
-            _capacityBonus = 0;
-            _mining = 0;
-            _training = 0;
-            MinerSlots = 0;
-            TrainerSlots = 0;
-            BuildingLocked = 0;
-            GrowthBonusPerTick = 0;
-            _initialized = true;
             Changed?.Invoke();
         }
 
         private void Update()
         {
-            if (!_initialized || _balance == null || GameContext.Match == null || !GameContext.Match.IsRunning)
+            if (_balance == null || GameContext.Match == null || !GameContext.Match.IsRunning)
             {
                 return;
             }
@@ -93,24 +100,24 @@ namespace TorvoRa.NewGame
         /// </summary>
         public bool TryAdjustMining(int delta)
         {
-            if (!CanAdjust(_mining, MinerSlots, delta))
+            if (!CanAdjust(Mining, MinerSlots, delta))
             {
                 return false;
             }
 
-            _mining += delta;
+            Mining += delta;
             Changed?.Invoke();
             return true;
         }
 
         public bool TryAdjustTraining(int delta)
         {
-            if (!CanAdjust(_training, TrainerSlots, delta))
+            if (!CanAdjust(Training, TrainerSlots, delta))
             {
                 return false;
             }
 
-            _training += delta;
+            Training += delta;
             Changed?.Invoke();
             return true;
         }
@@ -142,11 +149,6 @@ namespace TorvoRa.NewGame
 
         public void AddBuildingContribution(BuildingDefinition definition, int level)
         {
-            if (definition == null)
-            {
-                return;
-            }
-
             ApplyContribution(definition, level, 1);
             Trim();
             Changed?.Invoke();
@@ -154,11 +156,6 @@ namespace TorvoRa.NewGame
 
         public void RemoveBuildingContribution(BuildingDefinition definition, int level)
         {
-            if (definition == null)
-            {
-                return;
-            }
-
             ApplyContribution(definition, level, -1);
             Trim();
             Changed?.Invoke();
@@ -170,11 +167,6 @@ namespace TorvoRa.NewGame
         /// </summary>
         public void ChangeBuildingContribution(BuildingDefinition definition, int previousLevel, int newLevel)
         {
-            if (definition == null)
-            {
-                return;
-            }
-
             ApplyContribution(definition, previousLevel, -1);
             ApplyContribution(definition, newLevel, 1);
             Trim();
@@ -216,32 +208,17 @@ namespace TorvoRa.NewGame
         /// </summary>
         private void Trim()
         {
-            _mining = Mathf.Min(_mining, Mathf.Max(0, MinerSlots));
-            _training = Mathf.Min(_training, Mathf.Max(0, TrainerSlots));
-            int excess = _mining + _training + BuildingLocked - Total;
+            Mining = Mathf.Min(Mining, MinerSlots);
+            Training = Mathf.Min(Training, TrainerSlots);
+            int excess = Mining + Training + BuildingLocked - Total;
             if (excess <= 0)
             {
                 return;
             }
 
-            int trainersReleased = Mathf.Min(_training, excess);
-            _training -= trainersReleased;
-            _mining = Mathf.Max(0, _mining - (excess - trainersReleased));
-        }
-
-        /// <summary>
-        /// The AI's formula: each trainer cuts the delay by TrainerSpeedBonusPerFollower, up to
-        /// MaxWaveIntervalReduction, and the multiplier never falls below 0.4.
-        /// </summary>
-        private float GetTrainerMultiplier()
-        {
-            if (_balance == null)
-            {
-                return 1f;
-            }
-
-            float reduction = Mathf.Min(_balance.MaxWaveIntervalReduction, _training * _balance.TrainerSpeedBonusPerFollower);
-            return Mathf.Clamp(1f - reduction, 0.4f, 1f);
+            int trainersReleased = Mathf.Min(Training, excess);
+            Training -= trainersReleased;
+            Mining = Mathf.Max(0, Mining - (excess - trainersReleased));
         }
     }
 }

@@ -29,7 +29,6 @@ namespace TorvoRa.NewGame
                 balance = Resources.Load<GameBalanceConfig>(BalanceResourceName);
             }
 
-            GameContext.Clear();
             GameContext.Content = content;
             GameContext.Balance = balance;
             GameContext.Audio = FindFirstObjectByType<GameAudioService>();

@@ -29,7 +29,6 @@ namespace TorvoRa.NewGame
         public BuildingContentEntry Barracks => barracks;
         public BuildingContentEntry Forge => forge;
         public BuildingContentEntry FollowersHouse => followersHouse;
-        public BuildingContentEntry Decorative => decorative;
         public TowerContentEntry WatchTower => watchTower;
         public TowerContentEntry AthenaObelisk => athenaObelisk;
         public TowerContentEntry HephaestusBallista => hephaestusBallista;

@@ -13,27 +13,11 @@ namespace TorvoRa.NewGame
         [SerializeField] private Transform[] waypoints = new Transform[0];
 
         public LaneId LaneId => laneId;
-        public int Count => waypoints != null ? waypoints.Length : 0;
+        public int Count => waypoints.Length;
 
-        /// <summary>
-        /// Indices outside the list are clamped to its ends; an empty lane or a missing waypoint
-        /// gives the lane object's own position.
-        /// </summary>
         public Vector3 GetPoint(int logicalIndex, Team team)
         {
-            if (Count == 0)
-            {
-                return transform.position;
-            }
-
-            int index = Mathf.Clamp(logicalIndex, 0, Count - 1);
-            if (team == Team.Enemy)
-            {
-                index = Count - 1 - index;
-            }
-
-            Transform point = waypoints[index];
-            return point != null ? point.position : transform.position;
+            return waypoints[team == Team.Enemy ? Count - 1 - logicalIndex : logicalIndex].position;
         }
 
         public bool IsLastLogicalIndex(int logicalIndex)

@@ -20,8 +20,6 @@ namespace TorvoRa.NewGame
         [SerializeField] private GameObject resultRoot;
         [SerializeField] private TMP_Text resultText;
 
-        private bool _finished;
-
         public bool IsRunning { get; private set; }
         public float ElapsedSeconds { get; private set; }
         public float RemainingSeconds => Mathf.Max(0f, matchDurationSeconds - ElapsedSeconds);
@@ -43,40 +41,22 @@ namespace TorvoRa.NewGame
 
         /// <summary>
         /// The cores initialise their entities in Awake, so they can be watched from here. The
-        /// clock starts once the game context is ready, which the bootstrap does before any Start.
+        /// bootstrap readies the game context in Awake, before any Start, so the clock starts now
+        /// in a game scene; once stopped, the match never runs again.
         /// </summary>
         private void Start()
         {
-            if (playerBase != null && playerBase.Entity != null)
+            if (playerBase != null)
             {
                 playerBase.Entity.Died += OnPlayerBaseDied;
             }
 
-            if (enemyAltar != null && enemyAltar.Entity != null)
+            if (enemyAltar != null)
             {
                 enemyAltar.Entity.Died += OnEnemyAltarDied;
             }
 
-            if (!GameContext.IsReady)
-            {
-                GameContext.Ready += Begin;
-                return;
-            }
-
-            Begin();
-        }
-
-        private void Begin()
-        {
-            GameContext.Ready -= Begin;
-            if (_finished)
-            {
-                return;
-            }
-
-            ElapsedSeconds = 0f;
-            IsRunning = true;
-            TimeChanged?.Invoke(RemainingSeconds);
+            IsRunning = GameContext.IsReady;
         }
 
         private void Update()
@@ -101,13 +81,12 @@ namespace TorvoRa.NewGame
 
         private void OnPlayerBaseDied(CombatEntity entity)
         {
-            if (_finished)
+            if (!IsRunning)
             {
                 return;
             }
 
             // The result waits for the cutscene, but the match stops at once.
-            _finished = true;
             IsRunning = false;
             StartCoroutine(DefeatRoutine());
         }
@@ -131,12 +110,11 @@ namespace TorvoRa.NewGame
         /// </summary>
         private void Finish(string result)
         {
-            if (_finished)
+            if (!IsRunning)
             {
                 return;
             }
 
-            _finished = true;
             IsRunning = false;
             ShowResult(result);
         }
@@ -156,13 +134,12 @@ namespace TorvoRa.NewGame
 
         private void OnDestroy()
         {
-            GameContext.Ready -= Begin;
-            if (playerBase != null && playerBase.Entity != null)
+            if (playerBase != null)
             {
                 playerBase.Entity.Died -= OnPlayerBaseDied;
             }
 
-            if (enemyAltar != null && enemyAltar.Entity != null)
+            if (enemyAltar != null)
             {
                 enemyAltar.Entity.Died -= OnEnemyAltarDied;
             }

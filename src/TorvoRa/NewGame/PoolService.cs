@@ -14,20 +14,13 @@ namespace TorvoRa.NewGame
 
         public GameObject Spawn(GameObject prefab, Vector3 position, Quaternion rotation, Transform parent = null)
         {
-            if (prefab == null) return null;
-
-            if (_released.TryGetValue(prefab, out var released))
+            if (_released.TryGetValue(prefab, out var released) && released.Count > 0)
             {
-                while (released.Count > 0)
-                {
-                    var instance = released.Pop();
-                    // An instance destroyed while released (with its parent or the scene) is skipped.
-                    if (instance == null) continue;
-                    instance.transform.SetParent(parent, true);
-                    instance.transform.SetPositionAndRotation(position, rotation);
-                    instance.SetActive(true);
-                    return instance;
-                }
+                var instance = released.Pop();
+                instance.transform.SetParent(parent, true);
+                instance.transform.SetPositionAndRotation(position, rotation);
+                instance.SetActive(true);
+                return instance;
             }
 
             var created = Instantiate(prefab, position, rotation);
@@ -42,15 +35,12 @@ namespace TorvoRa.NewGame
         /// </summary>
         public void Release(GameObject instance)
         {
-            if (instance == null) return;
-
             if (!_prefabByInstance.TryGetValue(instance, out var prefab))
             {
                 Destroy(instance);
                 return;
             }
 
-            if (!instance.activeSelf) return;
             instance.SetActive(false);
             instance.transform.SetParent(transform, true);
             if (!_released.TryGetValue(prefab, out var released))

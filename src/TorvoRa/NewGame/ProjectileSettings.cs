@@ -13,26 +13,19 @@ namespace TorvoRa.NewGame
 
         public ProjectileProfile Resolve(UnitDefinition unit)
         {
-            if (unit == null) return null;
             switch (unit.Role)
             {
-                case UnitRole.Ranged: return Usable(arrow);
-                case UnitRole.Siege: return Usable(bolt);
+                case UnitRole.Ranged: return arrow;
+                case UnitRole.Siege: return bolt;
                 default: return null;
             }
         }
 
         public ProjectileProfile Resolve(TowerDefinition tower, GameContentCatalog content)
         {
-            if (tower == null || content == null) return null;
-            if (content.HephaestusBallista != null && content.HephaestusBallista.Definition == tower) return Usable(bolt);
-            if (content.WatchTower != null && content.WatchTower.Definition == tower) return Usable(arrow);
+            if (content.HephaestusBallista != null && content.HephaestusBallista.Definition == tower) return bolt;
+            if (content.WatchTower != null && content.WatchTower.Definition == tower) return arrow;
             return null;
-        }
-
-        private static ProjectileProfile Usable(ProjectileProfile profile)
-        {
-            return profile != null && profile.Prefab != null ? profile : null;
         }
     }
 

@@ -61,14 +61,13 @@ namespace TorvoRa.NewGame
             for (var i = 0; i < Candidates.Count; i++)
             {
                 var entity = Candidates[i];
-                if (entity.Team != team || entity.Team == Team.Neutral || entity.Category != TargetCategory.Unit) continue;
+                if (entity.Team != team || entity.Category != TargetCategory.Unit) continue;
                 if (!entity.IsAlive || !entity.CanTakeDamage || entity.HealthNormalized >= bestShare) continue;
                 if (HorizontalDistance(origin, entity.GetClosestPoint(origin)) > radius) continue;
                 best = entity;
                 bestShare = entity.HealthNormalized;
             }
 
-            Candidates.Clear();
             return best;
         }
 
@@ -89,7 +88,6 @@ namespace TorvoRa.NewGame
                 bestDistance = distance;
             }
 
-            Candidates.Clear();
             return best;
         }
 

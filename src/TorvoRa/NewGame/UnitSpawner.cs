@@ -22,7 +22,7 @@ namespace TorvoRa.NewGame
         {
             LanePath path = FindLane(lane);
             GameContentCatalog.UnitContentEntry entry = GameContext.Content != null ? GameContext.Content.FindUnit(unit) : null;
-            if (unit == null || path == null || entry == null || entry.Prefab == null)
+            if (path == null || entry == null || entry.Prefab == null)
             {
                 return null;
             }

@@ -18,14 +18,13 @@ namespace TorvoRa.NewGame
 
         public void ApplySlow(float multiplier, float duration)
         {
-            // A negative multiplier would turn the agent speed around, so it stops at 0.
-            _slowMultiplier = Mathf.Max(0f, multiplier);
+            _slowMultiplier = multiplier;
             _slowEndTime = Time.time + duration;
         }
 
         public void ApplyOutgoingDamageMultiplier(float multiplier, float duration)
         {
-            _outgoingDamageMultiplier = Mathf.Max(0f, multiplier);
+            _outgoingDamageMultiplier = multiplier;
             _outgoingDamageEndTime = Time.time + duration;
         }
     }

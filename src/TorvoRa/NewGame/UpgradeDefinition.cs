@@ -40,7 +40,7 @@ namespace TorvoRa.NewGame
         public float WaveIntervalReduction => waveIntervalReduction;
 
         /// <summary>Price of the next level, rising with the level already bought.</summary>
-        public int GetCost(int currentLevel) => baseCost + costPerLevel * Mathf.Max(0, currentLevel);
+        public int GetCost(int currentLevel) => baseCost + costPerLevel * currentLevel;
 
         public bool Affects(UnitRole role) => System.Array.IndexOf(affectedRoles, role) >= 0;
     }

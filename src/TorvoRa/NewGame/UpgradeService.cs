@@ -61,71 +61,58 @@ namespace TorvoRa.NewGame
             return total;
         }
 
+        /// <summary>
+        /// Unit multipliers count only the upgrades that affect the role. Example: two levels of a
+        /// 0.1 damage bonus give 1.2.
+        /// </summary>
         public float GetUnitDamageMultiplier(UnitRole role)
         {
-            return GetRoleMultiplier(role, upgrade => upgrade.UnitDamageBonus);
+            return 1f + Sum(upgrade => upgrade.Affects(role) ? upgrade.UnitDamageBonus : 0f);
         }
 
         public float GetUnitHealthMultiplier(UnitRole role)
         {
-            return GetRoleMultiplier(role, upgrade => upgrade.UnitHealthBonus);
+            return 1f + Sum(upgrade => upgrade.Affects(role) ? upgrade.UnitHealthBonus : 0f);
         }
 
         public float GetUnitRangeMultiplier(UnitRole role)
         {
-            return GetRoleMultiplier(role, upgrade => upgrade.UnitRangeBonus);
+            return 1f + Sum(upgrade => upgrade.Affects(role) ? upgrade.UnitRangeBonus : 0f);
         }
 
         public float GetUnitHealMultiplier(UnitRole role)
         {
-            return GetRoleMultiplier(role, upgrade => upgrade.UnitHealBonus);
+            return 1f + Sum(upgrade => upgrade.Affects(role) ? upgrade.UnitHealBonus : 0f);
         }
 
         /// <summary>
-        /// For player towers: 1 + tower bonus × level, summed over the bought upgrades.
+        /// For player towers.
         /// </summary>
         public float GetTowerDamageMultiplier()
         {
-            float bonus = 0f;
-            foreach (KeyValuePair<UpgradeDefinition, int> pair in _levels)
-            {
-                bonus += pair.Key.TowerDamageBonus * pair.Value;
-            }
-
-            return 1f + bonus;
+            return 1f + Sum(upgrade => upgrade.TowerDamageBonus);
         }
 
         /// <summary>
-        /// 1 − reduction × level, summed over the bought upgrades; WaveDirector keeps the interval
-        /// at 5 s or more.
+        /// WaveDirector keeps the interval at 5 s or more.
         /// </summary>
         public float GetWaveIntervalMultiplier()
         {
-            float reduction = 0f;
-            foreach (KeyValuePair<UpgradeDefinition, int> pair in _levels)
-            {
-                reduction += pair.Key.WaveIntervalReduction * pair.Value;
-            }
-
-            return 1f - reduction;
+            return 1f - Sum(upgrade => upgrade.WaveIntervalReduction);
         }
 
         /// <summary>
-        /// 1 + bonus × level, summed over the bought upgrades that affect the role. Example: two
-        /// levels of a 0.1 damage bonus give 1.2.
+        /// The per-level value times the level bought, summed over the bought upgrades.
         /// </summary>
-        private float GetRoleMultiplier(UnitRole role, Func<UpgradeDefinition, float> bonusPerLevel)
+        private float Sum(Func<UpgradeDefinition, float> perLevel)
         {
-            float bonus = 0f;
+            float total = 0f;
             foreach (KeyValuePair<UpgradeDefinition, int> pair in _levels)
             {
-                if (pair.Key.Affects(role))
-                {
-                    bonus += bonusPerLevel(pair.Key) * pair.Value;
-                }
+                total += perLevel(pair.Key) * pair.Value;
             }
 
-            return 1f + bonus;
+            return total;
         }
     }
 }

@@ -8,16 +8,15 @@ namespace TorvoRa.NewGame
     /// </summary>
     public sealed class VfxService : MonoBehaviour
     {
-        public GameObject Spawn(VfxCue cue, Vector3 position, Quaternion rotation, Transform parent)
+        public void Spawn(VfxCue cue, Vector3 position, Quaternion rotation, Transform parent)
         {
-            if (cue.Prefab == null) return null;
+            if (cue.Prefab == null) return;
 
             var instance = Instantiate(cue.Prefab, position, rotation);
             // World pose is kept, so the effect starts where asked and then follows the parent.
             if (parent != null) instance.transform.SetParent(parent, true);
             VisualPrefabUtility.DisableVisualPhysics(instance);
             Destroy(instance, cue.Lifetime);
-            return instance;
         }
     }
 }

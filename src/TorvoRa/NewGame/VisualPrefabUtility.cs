@@ -21,8 +21,6 @@ namespace TorvoRa.NewGame
         /// </summary>
         public static void DisableLegacyMonoBehaviours(GameObject root, bool dedupeByType = false, bool removeAudio = false)
         {
-            if (root == null) return;
-
             var behaviours = root.GetComponentsInChildren<MonoBehaviour>(true);
             SeenTypes.Clear();
             for (var i = 0; i < behaviours.Length; i++)
@@ -57,8 +55,6 @@ namespace TorvoRa.NewGame
         /// </summary>
         public static void DisableVisualPhysics(GameObject root)
         {
-            if (root == null) return;
-
             var colliders = root.GetComponentsInChildren<Collider>(true);
             for (var i = 0; i < colliders.Length; i++)
             {
