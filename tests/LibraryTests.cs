@@ -35,6 +35,7 @@ namespace Tests
             Assert.Same(Assert.Single(reported), resolver.Resolve<ICounter>());
             Assert.Same(resolver.Resolve<ICounter>(), resolver.Resolve<ICounter>());
             Assert.Throws<InvalidOperationException>(() => resolver.Resolve<Counter>());
+            Assert.Empty(new GameModelAttribute().ScopeNames);
             Assert.Equal(new[] { "Match", "Menu" }, ((GameModelAttribute)Attribute.GetCustomAttribute(typeof(Counter), typeof(GameModelAttribute))).ScopeNames);
         }
 
@@ -72,7 +73,7 @@ namespace Tests
             text = string.Empty;
             pos = 0;
             var steps = new List<string>();
-            foreach (char ch in "555x12345678")
+            foreach (char ch in "55512345678")
             {
                 phone.Validate(ref text, ref pos, ch);
                 steps.Add(text + "|" + pos);
@@ -80,9 +81,11 @@ namespace Tests
 
             Assert.Equal(new[]
             {
-                "(5|2", "(55|3", "(555) |6", "(555) |6", "(555) 1|7", "(555) 12|8", "(555) 123-|10", "(555) 123-4|11",
+                "(5|2", "(55|3", "(555) |6", "(555) 1|7", "(555) 12|8", "(555) 123-|10", "(555) 123-4|11",
                 "(555) 123-45|12", "(555) 123-456|13", "(555) 123-4567|14", "(555) 123-4567|14"
             }, steps);
+            Assert.Equal((char)0, phone.Validate(ref text, ref pos, 'x'));
+            Assert.Equal(("(555) 123-4567", 14), (text, pos));
 
             // Typed after the ") " was deleted, the digit brings it back.
             text = "(555";

@@ -52,8 +52,8 @@ namespace LibraryExample
             var attribute = (GameModelAttribute)Attribute.GetCustomAttribute(typeof(ScoreModel), typeof(GameModelAttribute));
             Console.WriteLine("scopes: " + string.Join(", ", attribute.ScopeNames));
 
-            Console.WriteLine("digits: " + TypeInto(new TMP_DigitValidator(), "a1b2c3"));
-            Console.WriteLine("phone: " + TypeInto(new TMP_PhoneNumberValidator(), "5551234567"));
+            Console.WriteLine("digits: " + TypeInto(new TMP_DigitValidator(), "a1b2"));
+            Console.WriteLine("phone: " + TypeInto(new TMP_PhoneNumberValidator(), "5551234567x"));
         }
 
         private static string TypeInto(TMP_InputValidator validator, string typed)
@@ -61,7 +61,11 @@ namespace LibraryExample
             string text = string.Empty;
             int pos = 0;
             foreach (char ch in typed)
-                validator.Validate(ref text, ref pos, ch);
+            {
+                bool accepted = validator.Validate(ref text, ref pos, ch) != (char)0;
+                Console.WriteLine($"  '{ch}' {(accepted ? "accepted" : "rejected")}: text \"{text}\", caret {pos}");
+            }
+
             return text;
         }
     }
