@@ -18,6 +18,7 @@ namespace Host
     {
         public const float FrameSeconds = 0.02f;
         private const int DragFrames = 10;
+        private const float FingerSpread = 100f;
         private static readonly Vector3 ScreenCentre = new Vector3(960f, 540f, 0f);
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
@@ -93,6 +94,18 @@ namespace Host
                     break;
                 case "drag":
                     Drag(ParseButton(args[1]), Num(args[2]), Num(args[3]));
+                    break;
+                case "touch":
+                    Vector3 move = new Vector3(Num(args[1]), Num(args[2]), 0f);
+                    Gesture(t => new[] { ScreenCentre + move * t });
+                    break;
+                case "pinch":
+                    float pinch = Num(args[1]);
+                    Gesture(t => Fingers(FingerSpread + pinch * t / 2f, 0f));
+                    break;
+                case "twist":
+                    float twist = Num(args[1]) * Mathf.Deg2Rad;
+                    Gesture(t => Fingers(FingerSpread, twist * t));
                     break;
                 case "wait":
                     Wait(Num(args[1]));
@@ -185,6 +198,31 @@ namespace Host
             EngineHost.SetMouseButton(button, false);
             Frames(1);
             EngineHost.SetMousePosition(ScreenCentre);
+        }
+
+        /// <summary>Two fingers either side of the centre, that far from it, turned by that many radians.</summary>
+        private static Vector3[] Fingers(float radius, float radians)
+        {
+            Vector3 offset = new Vector3(MathF.Cos(radians), MathF.Sin(radians), 0f) * radius;
+            return new[] { ScreenCentre - offset, ScreenCentre + offset };
+        }
+
+        /// <summary>Fingers put down where the gesture starts (t = 0), moved over the drag's frames to where it ends (t = 1), then lifted.</summary>
+        private static void Gesture(Func<float, Vector3[]> at)
+        {
+            Vector3[] previous = at(0f);
+            EngineHost.SetTouches(previous.Select((p, id) => new Touch { fingerId = id, position = p, phase = TouchPhase.Began }).ToArray());
+            Frames(1);
+            for (int i = 1; i <= DragFrames; i++)
+            {
+                Vector3[] current = at(i / (float)DragFrames);
+                EngineHost.SetTouches(current.Select((p, id) => new Touch { fingerId = id, position = p, deltaPosition = p - previous[id], phase = TouchPhase.Moved }).ToArray());
+                previous = current;
+                Frames(1);
+            }
+
+            EngineHost.SetTouches();
+            Frames(1);
         }
 
         /// <summary>Prints the scene, its active UI, live combat entities, the camera and the clips started since the last show.</summary>

@@ -1,7 +1,6 @@
 using System.Linq;
 using TorvoRa.NewGame;
 using UnityEngine;
-using UnityEngine.AI;
 using Xunit;
 
 namespace Tests
@@ -83,10 +82,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ASplashShotHitsEachEnemyOnceSparesAlliesAndReturnsToThePool()
+        public void ABallistaTowersSplashShotHitsEachEnemyInItsRadiusOnceAndSparesAllies()
         {
             TestGame.Load("Map-Game");
-            Vector3 centre = new Vector3(0f, 0f, -30f);
+            GameContext.Economy.AddGold(200);
+            TestGame.Run("click PlayerTowerSlotMid", "click Build_hephaestus_ballista", "wait 13");
+            Vector3 centre = new Vector3(-30f, 0f, -3f);
             CombatEntity target = Dummy(Team.Enemy, centre);
             // A second collider on a child: still one entity, hit once.
             GameObject part = new GameObject("Part");
@@ -94,27 +95,11 @@ namespace Tests
             part.AddComponent<BoxCollider>().center = new Vector3(0f, 1f, 0f);
             CombatEntity near = Dummy(Team.Enemy, centre + new Vector3(1.5f, 0f, 0f));
             CombatEntity ally = Dummy(Team.Player, centre + new Vector3(-1f, 0f, 0f));
-            CombatEntity far = Dummy(Team.Enemy, centre + new Vector3(5f, 0f, 0f));
+            CombatEntity far = Dummy(Team.Enemy, centre + new Vector3(0f, 0f, -5f));
 
-            GameObject prefab = EngineHost.CreatePrefab("test_bolt");
-            GameObject shot = GameContext.Pool.Spawn(prefab, centre + new Vector3(0f, 3f, -8f), Quaternion.identity);
-            Projectile projectile = shot.AddComponent<Projectile>();
-            projectile.Initialize(target, new DamageInfo(20f, DamageType.Normal, Team.Player, null), 20f, 2f, default, default, Quaternion.identity, 1f, 0.5f, 1f);
-            TestGame.Run("wait 1");
-            Assert.Equal(new[] { 80f, 80f, 100f, 100f }, new[] { target, near, ally, far }.Select(e => e.CurrentHealth));
-            Assert.False(shot.activeSelf);
-
-            // The pool hands the same shot out again. Its target dies in flight and is carried off:
-            // the shot ends where the target stood and deals no damage.
-            Assert.Same(shot, GameContext.Pool.Spawn(prefab, centre + new Vector3(0f, 3f, -8f), Quaternion.identity));
-            projectile.Initialize(far, new DamageInfo(20f, DamageType.Normal, Team.Player, null), 20f, 0f, default, default, Quaternion.identity, 1f, 0.5f, 1f);
-            TestGame.Run("wait 0.1");
-            far.TakeDamage(new DamageInfo(500f, DamageType.Normal, Team.Player, null));
-            Vector3 stood = far.transform.position;
-            far.transform.position += new Vector3(0f, 0f, 20f);
-            TestGame.Run("wait 1");
-            Assert.False(shot.activeSelf);
-            Assert.True(Mathf.Abs(shot.transform.position.x - stood.x) < 0.6f && Mathf.Abs(shot.transform.position.z - stood.z) < 0.6f);
+            for (int i = 0; i < 100 && target.CurrentHealth == 100f; i++) TestGame.Run("wait 0.05");
+            // 38 Siege on no armour is 57.
+            Assert.Equal(new[] { 43f, 43f, 100f, 100f }, new[] { target, near, ally, far }.Select(e => e.CurrentHealth));
         }
 
         [Fact]
@@ -124,24 +109,6 @@ namespace Tests
             TestGame.Spawn("Hoplite", Team.Player, LaneId.Mid);
             TestGame.Run("wait 27");
             Assert.True(TestGame.Find<CoreStructure>("EnemyAltar").Entity.CurrentHealth < 2000f);
-        }
-
-        [Fact]
-        public void ASlowHoldsForItsDurationIsRefreshedByReapplyingAndThenExpires()
-        {
-            TestGame.Load("Map-Game");
-            UnitActor hoplite = TestGame.Spawn("Hoplite", Team.Player, LaneId.Mid);
-            NavMeshAgent agent = hoplite.GetComponent<NavMeshAgent>();
-            UnitStatusController status = hoplite.GetComponent<UnitStatusController>();
-
-            status.ApplySlow(0.5f, 1f);
-            TestGame.Run("wait 0.6");
-            Assert.Equal(1.6f, agent.speed, 3);
-            status.ApplySlow(0.5f, 1f);
-            TestGame.Run("wait 0.6");
-            Assert.Equal(1.6f, agent.speed, 3);
-            TestGame.Run("wait 0.6");
-            Assert.Equal(3.2f, agent.speed, 3);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void A_mine_built_from_the_menu_is_paid_shows_its_ring_and_adds_miner_slots()
+        public void AMineBuiltFromTheMenuIsPaidShowsItsRingAndAddsMinerSlots()
         {
             Load(0);
             TestGame.Run("click PlayerBuildingSlot1");
@@ -45,7 +45,7 @@ namespace Tests
         }
 
         [Fact]
-        public void A_selected_barracks_shows_its_effects_and_upgrades_for_gold()
+        public void ASelectedBarracksShowsItsEffectsAndUpgradesForGold()
         {
             Load(400);
             TestGame.Run("click PlayerBuildingSlot1", "click Build_barracks", "wait 11", "click barracks@PlayerBuildingSlot1");
@@ -63,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Building_upgrades_are_refused_for_gold_max_level_the_forge_and_enemy_buildings()
+        public void BuildingUpgradesAreRefusedForGoldMaxLevelTheForgeAndEnemyBuildings()
         {
             Load(270);
             TestGame.Run("click PlayerBuildingSlot1", "click Build_mine", "click PlayerBuildingSlot2", "click Build_forge", "wait 13");
@@ -89,7 +89,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Forge_research_needs_the_forge_pays_its_rising_cost_and_raises_unit_damage()
+        public void ForgeResearchNeedsTheForgePaysItsRisingCostAndRaisesUnitDamage()
         {
             Load(200);
             UpgradeDefinition weapons = Resources.Load<UpgradeDefinition>("Upgrades/Weapons");
@@ -121,7 +121,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Towers_shoot_and_slow_enemy_units_in_range_and_a_destroyed_tower_frees_its_slot()
+        public void TowersShootAndSlowEnemyUnitsInRangeAndADestroyedTowerFreesItsSlot()
         {
             Load(200);
             TestGame.Run("click PlayerTowerSlotMid", "click Build_archer_watch_tower", "click PlayerTowerSlotTop", "click Build_athena_obelisk", "wait 11");
@@ -142,7 +142,7 @@ namespace Tests
         }
 
         [Fact]
-        public void A_building_option_is_off_while_our_own_one_of_its_kind_is_built_or_under_way()
+        public void ABuildingOptionIsOffWhileOurOwnOneOfItsKindIsBuiltOrUnderWay()
         {
             Load(0);
             TestGame.Run("wait 1", "click PlayerBuildingSlot1");
@@ -159,7 +159,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Refused_starts_charge_nothing_and_keep_no_builder()
+        public void RefusedStartsChargeNothingAndKeepNoBuilder()
         {
             Load(0);
             int gold = TestGame.Gold;

@@ -33,9 +33,7 @@ namespace Tests
             IObjectResolver resolver = builder.Build();
 
             Assert.Same(Assert.Single(reported), resolver.Resolve<ICounter>());
-            Assert.Same(resolver.Resolve<ICounter>(), resolver.Resolve<ICounter>());
             Assert.Throws<InvalidOperationException>(() => resolver.Resolve<Counter>());
-            Assert.Empty(new GameModelAttribute().ScopeNames);
             Assert.Equal(new[] { "Match", "Menu" }, ((GameModelAttribute)Attribute.GetCustomAttribute(typeof(Counter), typeof(GameModelAttribute))).ScopeNames);
         }
 

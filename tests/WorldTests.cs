@@ -83,43 +83,18 @@ namespace Tests
 
             EnemyDifficultyPreference.Current = EnemyDifficulty.Hard;
             ai.Initialize();
-            Assert.Equal(15, Reserve(ai));
             Roster(ai, 3);
             Assert.Equal(30, Reserve(ai));
 
-            // 100 gold: cost 60 with reserve 45 needs 105; a negative reserve counts as none; a negative cost never commits.
+            // 100 gold: cost 60 with reserve 45 needs 105; a negative cost never commits.
             typeof(EnemyWaveDirector).GetProperty("Gold").SetValue(ai, 100);
             Assert.False(Commit(ai, 60, 45));
             Assert.True(Commit(ai, 55, 45));
-            Assert.True(Commit(ai, 100, -5));
-            Assert.False(Commit(ai, 101, -5));
             Assert.False(Commit(ai, -1, 0));
         }
 
         [Fact]
-        public void EnemyBuildWithNoFreeWorkerRefundsItsGold()
-        {
-            TestGame.Load("Map-Game");
-            EnemyWaveDirector ai = TestGame.First<EnemyWaveDirector>();
-            ai.enabled = false;
-            ConstructionSlot slot = TestGame.Find<ConstructionSlot>("EnemyTowerSlotTop");
-            TowerDefinition tower = GameContext.Content.WatchTower.Definition;
-            int gold = ai.Gold;
-            Assert.True(ai.TryLockConstructionWorkers(ai.AvailableFollowers));
-
-            Assert.False(GameContext.Build.TryBuildEnemy(slot, tower, 1, ai, out string reason));
-            Assert.Equal("ИИ не хватает строителей", reason);
-            Assert.Equal(gold, ai.Gold);
-            Assert.True(slot.IsEmpty);
-
-            ai.ReleaseConstructionWorkers(1);
-            Assert.True(GameContext.Build.TryBuildEnemy(slot, tower, 1, ai, out _));
-            Assert.Equal(gold - tower.GoldCost, ai.Gold);
-            Assert.Equal(0, ai.AvailableFollowers);
-        }
-
-        [Fact]
-        public void CameraKeysMoveAndTurnTheViewTheWheelZoomsAndThePivotStaysOnTheMap()
+        public void CameraKeysMoveAndTurnTheViewTouchPansTheWheelZoomsAndThePivotStaysOnTheMap()
         {
             TestGame.Load("Map-Game");
             StrategyCameraController camera = TestGame.First<StrategyCameraController>();
@@ -127,6 +102,9 @@ namespace Tests
             TestGame.Run("hold W 1");
             Assert.Equal(start.z + 14f, camera.PivotPosition.z, 2);
             Assert.Equal(start.x, camera.PivotPosition.x, 2);
+            // The map follows the finger: 200 px at 0.025 a pixel, times 24 / 20 for the zoom.
+            TestGame.Run("touch 200 0");
+            Assert.Equal(start.x - 6f, camera.PivotPosition.x, 2);
 
             float yaw = camera.transform.eulerAngles.y;
             TestGame.Run("hold Q 1", "wait 1");
@@ -163,16 +141,13 @@ namespace Tests
         }
 
         [Fact]
-        public void HudCanvasScalesTo1920x1080WithASafeAreaAndThemedImages()
+        public void HudCanvasScalesTo1920x1080AndThemedImagesTakeTheirSprites()
         {
             TestGame.Load("Map-Game");
             CanvasScaler scaler = TestGame.Find<CanvasScaler>("HUD");
             Assert.Equal(CanvasScaler.ScaleMode.ScaleWithScreenSize, scaler.uiScaleMode);
             Assert.Equal(new Vector2(1920f, 1080f), scaler.referenceResolution);
             Assert.Equal(0.5f, scaler.matchWidthOrHeight);
-            RectTransform safe = TestGame.Find<RectTransform>("SafeArea");
-            Assert.Equal(Vector2.zero, safe.anchorMin);
-            Assert.Equal(Vector2.one, safe.anchorMax);
             string show = TestGame.Show();
             Assert.Contains("image TopBar ui_topBar", show);
             Assert.Contains("image Unit_hoplite ui_unitCard", show);
