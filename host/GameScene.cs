@@ -160,7 +160,6 @@ namespace Host
             Set(go.AddComponent<Renderer>(), "localBounds", new Bounds(box.center, box.size));
             CoreStructure core = go.AddComponent<CoreStructure>();
             Set(core, "team", team);
-            Set(core, "maxHealth", 2000f);
             return core;
         }
 

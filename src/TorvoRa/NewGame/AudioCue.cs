@@ -35,7 +35,9 @@ namespace TorvoRa.NewGame
         public float EffectiveMinDistance => minDistance > 0f ? minDistance : 2f;
         public float EffectiveMaxDistance => maxDistance > 0f ? maxDistance : 30f;
 
-        /// <summary>A random clip of the set; null when there is none.</summary>
+        /// <summary>
+        /// A random clip of the set; null when there is none.
+        /// </summary>
         public AudioClip PickClip()
         {
             if (clips == null || clips.Length == 0) return null;
@@ -43,7 +45,9 @@ namespace TorvoRa.NewGame
             return clips[index];
         }
 
-        /// <summary>A random pitch between min and max; 1 when unset.</summary>
+        /// <summary>
+        /// A random pitch between min and max; 1 when unset.
+        /// </summary>
         public float PickPitch()
         {
             float low = minPitch > 0f ? minPitch : 1f;

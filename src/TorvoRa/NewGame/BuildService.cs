@@ -89,16 +89,6 @@ namespace TorvoRa.NewGame
         private bool TryStart(ConstructionSlot slot, BuildingDefinition building, TowerDefinition tower, int workers, Team team, IConstructionEconomy economy, out string reason)
         {
             reason = string.Empty;
-            if (slot == null || (building == null && tower == null))
-            {
-                reason = "Нечего строить";
-                return false;
-            }
-            if (building != null && building.Kind == BuildingKind.Decorative)
-            {
-                reason = "Декоративные постройки не строятся";
-                return false;
-            }
             if (slot.Owner != team || !CanStart(slot, building))
             {
                 reason = "Место недоступно для этой постройки";
@@ -123,13 +113,13 @@ namespace TorvoRa.NewGame
             IConstructionEconomy payer = economy ?? PlayerEconomy;
             if (!payer.TrySpendConstructionGold(cost))
             {
-                reason = economy != null ? "ИИ не хватает золота" : "Не хватает золота";
+                reason = "Не хватает золота";
                 return false;
             }
             if (!payer.TryLockConstructionWorkers(workers))
             {
                 payer.RefundConstructionGold(cost);
-                reason = economy != null ? "ИИ не хватает строителей" : "Нет свободного последователя для стройки";
+                reason = "Нет свободного последователя для стройки";
                 return false;
             }
 

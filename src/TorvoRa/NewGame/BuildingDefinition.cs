@@ -38,7 +38,9 @@ namespace TorvoRa.NewGame
         public float BuildSeconds => buildSeconds;
         public int MaxLevel => maxLevel;
 
-        /// <summary>Cost from level to level + 1; 0 at the top level.</summary>
+        /// <summary>
+        /// Cost from level to level + 1; 0 at the top level.
+        /// </summary>
         public int GetUpgradeCost(int level) => level >= maxLevel ? 0 : At(upgradeCosts, level);
         public int GetMinerSlots(int level) => At(minerSlots, level);
         public int GetTrainerSlots(int level) => At(trainerSlots, level);

@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>One hit: same-team sources deal no damage (CombatEntity.TakeDamage).</summary>
+    /// <summary>
+    /// One hit: same-team sources deal no damage (CombatEntity.TakeDamage).
+    /// </summary>
     public readonly struct DamageInfo
     {
         public DamageInfo(float amount, DamageType damageType, Team sourceTeam, Component source)

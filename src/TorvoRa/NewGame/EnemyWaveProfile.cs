@@ -3,12 +3,16 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>Which units the AI buys as the match goes on: phases by start time, weighted units.</summary>
+    /// <summary>
+    /// Which units the AI buys as the match goes on: phases by start time, weighted units.
+    /// </summary>
     public sealed class EnemyWaveProfile : ScriptableObject
     {
         [SerializeField] private List<Phase> phases = new List<Phase>();
 
-        /// <summary>The phase with the latest start time not after elapsedSeconds; null before the first.</summary>
+        /// <summary>
+        /// The phase with the latest start time not after elapsedSeconds; null before the first.
+        /// </summary>
         public Phase GetPhase(float elapsedSeconds)
         {
             Phase best = null;

@@ -51,7 +51,9 @@ namespace TorvoRa.NewGame
             }
         }
 
-        /// <summary>The player's trainers shorten the wave timer as much as the spawn spacing.</summary>
+        /// <summary>
+        /// The player's trainers shorten the wave timer as much as the spawn spacing.
+        /// </summary>
         public float WaveIntervalMultiplier => UnitSpawnDelayMultiplier;
         private int OutpostFollowerBonus => _balance != null ? _balance.OutpostFollowerBonus : 1;
 
@@ -128,7 +130,7 @@ namespace TorvoRa.NewGame
         /// </summary>
         public bool TryLockBuilders(int count)
         {
-            if (count <= 0 || Available < count)
+            if (Available < count)
             {
                 return false;
             }

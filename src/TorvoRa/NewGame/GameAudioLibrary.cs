@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>The game's fixed clips, loaded from Resources as "GameAudioLibrary".</summary>
+    /// <summary>
+    /// The game's fixed clips, loaded from Resources as "GameAudioLibrary".
+    /// </summary>
     public sealed class GameAudioLibrary : ScriptableObject
     {
         [Header("UI")]

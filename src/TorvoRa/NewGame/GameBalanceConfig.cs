@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>Match-wide numbers: economy, followers, waves, targeting and outposts.</summary>
+    /// <summary>
+    /// Match-wide numbers: economy, followers, waves, targeting and outposts.
+    /// </summary>
     public sealed class GameBalanceConfig : ScriptableObject
     {
         [Header("Start")]

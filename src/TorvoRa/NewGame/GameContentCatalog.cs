@@ -3,7 +3,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>Everything the match can build or spawn, with the prefab and presentation of each.</summary>
+    /// <summary>
+    /// Everything the match can build or spawn, with the prefab and presentation of each.
+    /// </summary>
     public sealed class GameContentCatalog : ScriptableObject
     {
         [SerializeField] private List<UnitContentEntry> units = new List<UnitContentEntry>();
@@ -35,7 +37,9 @@ namespace TorvoRa.NewGame
         public CaptureFlagContentEntry CaptureFlag => captureFlag;
         public ProjectileSettings ProjectileSettings => projectileSettings;
 
-        /// <summary>The five building entries in menu order (unset ones skipped).</summary>
+        /// <summary>
+        /// The five building entries in menu order (unset ones skipped).
+        /// </summary>
         public IEnumerable<BuildingContentEntry> Buildings
         {
             get
@@ -47,7 +51,9 @@ namespace TorvoRa.NewGame
             }
         }
 
-        /// <summary>The three tower entries in menu order (unset ones skipped).</summary>
+        /// <summary>
+        /// The three tower entries in menu order (unset ones skipped).
+        /// </summary>
         public IEnumerable<TowerContentEntry> Towers
         {
             get
@@ -120,7 +126,9 @@ namespace TorvoRa.NewGame
             public GameObject Prefab => prefab;
         }
 
-        /// <summary>The flag placed on outposts and the cues played when one changes hands.</summary>
+        /// <summary>
+        /// The flag placed on outposts and the cues played when one changes hands.
+        /// </summary>
         [System.Serializable]
         public sealed class CaptureFlagContentEntry
         {

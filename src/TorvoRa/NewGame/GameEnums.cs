@@ -1,6 +1,8 @@
 namespace TorvoRa.NewGame
 {
-    /// <summary>Player comes first, so default(Team) is Player; "nobody" is Neutral.</summary>
+    /// <summary>
+    /// Player comes first, so default(Team) is Player; "nobody" is Neutral.
+    /// </summary>
     public enum Team
     {
         Player,
@@ -8,7 +10,9 @@ namespace TorvoRa.NewGame
         Neutral
     }
 
-    /// <summary>Both wave directors loop over every value, so no None value exists.</summary>
+    /// <summary>
+    /// Both wave directors loop over every value, so no None value exists.
+    /// </summary>
     public enum LaneId
     {
         Top,
@@ -66,7 +70,9 @@ namespace TorvoRa.NewGame
         Mine
     }
 
-    /// <summary>Single is the default: one target per shot, range capped at 7.5.</summary>
+    /// <summary>
+    /// Single is the default: one target per shot, range capped at 7.5.
+    /// </summary>
     public enum TowerMode
     {
         Single,

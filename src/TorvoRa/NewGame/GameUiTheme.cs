@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>Sprites for UiThemeImage, one per UiThemeSpriteRole.</summary>
+    /// <summary>
+    /// Sprites for UiThemeImage, one per UiThemeSpriteRole.
+    /// </summary>
     public sealed class GameUiTheme : ScriptableObject
     {
         [SerializeField] private Sprite topBar;

@@ -1,6 +1,8 @@
 namespace TorvoRa.NewGame
 {
-    /// <summary>The AI's purse and workers for a build it pays for (EnemyWaveDirector).</summary>
+    /// <summary>
+    /// The AI's purse and workers for a build it pays for (EnemyWaveDirector).
+    /// </summary>
     public interface IConstructionEconomy
     {
         bool TrySpendConstructionGold(int amount);

@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>One tower type: single-shot, splash or slow aura, with its own projectile values.</summary>
+    /// <summary>
+    /// One tower type: single-shot, splash or slow aura, with its own projectile values.
+    /// </summary>
     public sealed class TowerDefinition : ScriptableObject
     {
         [SerializeField] private string id = "tower";

@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>Sounds, effects and animator profile of one tower type.</summary>
+    /// <summary>
+    /// Sounds, effects and animator profile of one tower type.
+    /// </summary>
     public sealed class TowerPresentationSet : ScriptableObject
     {
         [SerializeField] private AnimatorProfile animatorProfile;

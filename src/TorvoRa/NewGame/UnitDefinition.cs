@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>One unit type: cost, unlock tier, combat stats and its own projectile values.</summary>
+    /// <summary>
+    /// One unit type: cost, unlock tier, combat stats and its own projectile values.
+    /// </summary>
     public sealed class UnitDefinition : ScriptableObject
     {
         [Header("Identity")]

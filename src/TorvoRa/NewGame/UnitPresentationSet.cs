@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>Sounds, effects and animator profile of one unit type.</summary>
+    /// <summary>
+    /// Sounds, effects and animator profile of one unit type.
+    /// </summary>
     public sealed class UnitPresentationSet : ScriptableObject
     {
         [SerializeField] private AnimatorProfile animatorProfile;

@@ -1,6 +1,8 @@
 namespace TorvoRa.NewGame
 {
-    /// <summary>Spawn-time multipliers for a unit; default is all zeros, so spawners start from Identity.</summary>
+    /// <summary>
+    /// Spawn-time multipliers for a unit; default is all zeros, so spawners start from Identity.
+    /// </summary>
     public struct UnitStatModifiers
     {
         public float DamageMultiplier;

@@ -39,7 +39,9 @@ namespace TorvoRa.NewGame
         public float TowerDamageBonus => towerDamageBonus;
         public float WaveIntervalReduction => waveIntervalReduction;
 
-        /// <summary>Price of the next level, rising with the level already bought.</summary>
+        /// <summary>
+        /// Price of the next level, rising with the level already bought.
+        /// </summary>
         public int GetCost(int currentLevel) => baseCost + costPerLevel * currentLevel;
 
         public bool Affects(UnitRole role) => System.Array.IndexOf(affectedRoles, role) >= 0;

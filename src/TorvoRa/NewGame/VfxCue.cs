@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace TorvoRa.NewGame
 {
-    /// <summary>An effect prefab spawned by VfxService; default (no prefab) spawns nothing.</summary>
+    /// <summary>
+    /// An effect prefab spawned by VfxService; default (no prefab) spawns nothing.
+    /// </summary>
     [System.Serializable]
     public struct VfxCue
     {
@@ -10,7 +12,9 @@ namespace TorvoRa.NewGame
         [SerializeField] private float lifetime;
 
         public GameObject Prefab => prefab;
-        /// <summary>Seconds until the spawned effect is removed; 2 when unset.</summary>
+        /// <summary>
+        /// Seconds until the spawned effect is removed; 2 when unset.
+        /// </summary>
         public float Lifetime => lifetime > 0f ? lifetime : 2f;
     }
 }
