@@ -101,7 +101,9 @@ namespace Host
                     break;
                 case "pinch":
                     float pinch = Num(args[1]);
-                    Gesture(t => Fingers(FingerSpread + pinch * t / 2f, 0f));
+                    // A closing pinch starts wider, so the fingers never meet or cross.
+                    float spread = FingerSpread + Mathf.Max(0f, -pinch / 2f);
+                    Gesture(t => Fingers(spread + pinch * t / 2f, 0f));
                     break;
                 case "twist":
                     float twist = Num(args[1]) * Mathf.Deg2Rad;
