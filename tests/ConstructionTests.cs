@@ -1,3 +1,4 @@
+using System.Linq;
 using TorvoRa.NewGame;
 using UnityEngine;
 using Xunit;
@@ -131,8 +132,14 @@ namespace Tests
             Assert.True(shot.Entity.CurrentHealth < shot.Entity.MaxHealth);
             Assert.Equal(0.6f, slowed.GetComponent<UnitStatusController>().MoveSpeedMultiplier);
 
+            // A selected tower's bar shows, and goes with the tower's death.
             TowerActor tower = TestGame.Find<TowerActor>("archer_watch_tower@PlayerTowerSlotMid");
+            TestGame.Run("click archer_watch_tower@PlayerTowerSlotMid");
+            GameObject bar = EngineHost.SceneObjects.Single(g => g.name == "TowerWorldHealthBar" && g.transform.position.z == tower.transform.position.z);
+            Assert.True(bar.activeSelf);
             tower.Entity.TakeDamage(new DamageInfo(100000f, DamageType.Siege, Team.Enemy, null));
+            TestGame.Run("wait 0.02");
+            Assert.False(bar.activeSelf);
             TestGame.Run("wait 0.2");
             string show = TestGame.Show();
             Assert.DoesNotContain("archer_watch_tower@PlayerTowerSlotMid", show);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Host;
 using TorvoRa.NewGame;
 using UnityEngine;
 using UnityEngine.AI;
@@ -109,6 +110,11 @@ namespace Tests
             float yaw = camera.transform.eulerAngles.y;
             TestGame.Run("hold Q 1", "wait 1");
             Assert.Equal(Mathf.Repeat(yaw - 75f, 360f), camera.transform.eulerAngles.y, 0);
+            // With the inspector's left-mouse rotate on, a left drag turns 0.28 degrees a pixel.
+            Scenes.Set(camera, "allowLeftMouseRotate", true);
+            yaw = camera.transform.eulerAngles.y;
+            TestGame.Run("drag left 100 0", "wait 1");
+            Assert.Equal(Mathf.Repeat(yaw + 28f, 360f), camera.transform.eulerAngles.y, 0);
             float distance = camera.Distance;
             TestGame.Run("scroll 2");
             Assert.Equal(distance - 5f, camera.Distance, 2);

@@ -40,9 +40,8 @@ namespace TorvoRa.NewGame
 
         private void RefreshBattleAmbience()
         {
-            // Is-null tests only a true null reference; the later != null also catches a destroyed
-            // service.
-            if (_audio is null) _audio = GameAudioService.Active;
+            // A missing or destroyed service is looked up again as the active one.
+            if (_audio == null) _audio = GameAudioService.Active;
             var library = _audio != null ? _audio.Library : null;
             if (_audio == null || library == null || library.MeleeCombat == null ||
                 GameContext.Match == null || !GameContext.Match.IsRunning)

@@ -208,7 +208,7 @@ namespace TorvoRa.NewGame
             // Overrides sorting so the ring draws above other world-space canvases with lower
             // orders.
             _canvas.sortingOrder = 510;
-            if (_camera is null)
+            if (_camera == null)
             {
                 _camera = Camera.main;
             }
@@ -250,8 +250,8 @@ namespace TorvoRa.NewGame
             // Follows the slot's position each frame, since the ring is no longer a child of the
             // slot.
             _root.transform.position = transform.position + Vector3.up * worldHeight;
-            // Camera.main is looked up only while the cached camera is null by reference.
-            if (_camera is null)
+            // Camera.main is looked up again while the cached camera is missing or destroyed.
+            if (_camera == null)
             {
                 _camera = Camera.main;
             }

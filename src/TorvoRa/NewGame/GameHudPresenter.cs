@@ -22,6 +22,8 @@ namespace TorvoRa.NewGame
         [SerializeField] private TMP_Text playerHealthText;
         [SerializeField] private TMP_Text enemyHealthText;
 
+        private System.Action _unbindCoreHealth;
+
         private void Start()
         {
             // Defers binding until the game context raises Ready; Bind unsubscribes itself so it
@@ -150,9 +152,12 @@ namespace TorvoRa.NewGame
                 return;
             }
 
-            // This lambda is never removed in OnDestroy, so the core keeps a reference to this
-            // presenter's fill and text.
-            core.Entity.HealthChanged += (_, current, max) => UpdateHealth(fill, text, current, max);
+            // The handler is removed in OnDestroy, so a core that outlives the HUD keeps no
+            // reference to this presenter's fill and text.
+            CombatEntity entity = core.Entity;
+            System.Action<CombatEntity, float, float> handler = (_, current, max) => UpdateHealth(fill, text, current, max);
+            entity.HealthChanged += handler;
+            _unbindCoreHealth += () => entity.HealthChanged -= handler;
             UpdateHealth(fill, text, core.Entity.CurrentHealth, core.Entity.MaxHealth);
         }
 
@@ -202,6 +207,8 @@ namespace TorvoRa.NewGame
             {
                 GameContext.Waves.WaveTimerChanged -= OnWaveTimeChanged;
             }
+
+            _unbindCoreHealth?.Invoke();
         }
     }
 }

@@ -26,17 +26,17 @@ namespace TorvoRa.NewGame
 
             // Tries the inspector field, then this object, then any in the scene, then the active
             // one, and finally adds a new service here.
-            if (audioService is null)
+            if (audioService == null)
             {
                 audioService = GetComponent<GameAudioService>();
             }
 
-            if (audioService is null)
+            if (audioService == null)
             {
                 audioService = FindFirstObjectByType<GameAudioService>();
             }
 
-            if (audioService is null)
+            if (audioService == null)
             {
                 audioService = GameAudioService.Active;
             }

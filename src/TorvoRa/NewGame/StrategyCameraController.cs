@@ -185,10 +185,7 @@ namespace TorvoRa.NewGame
 
         private void HandleMouse()
         {
-            // Both left-mouse rotation flags are reset at the start of every frame, and
-            // HandleLeftMouseRotation is not called from Update.
-            _leftMouseRotateCandidate = false;
-            _leftMouseRotating = false;
+            HandleLeftMouseRotation();
 
             var panDown = allowMiddleMousePan && Input.GetMouseButtonDown(2)
                           || allowRightMousePan && Input.GetMouseButtonDown(1);

@@ -248,6 +248,7 @@ namespace TorvoRa.NewGame
 
         private void OnDied(CombatEntity entity)
         {
+            _isSelected = false;
             Refresh(0f);
             SetVisible(false);
             if (_selected == this)

@@ -32,6 +32,11 @@ namespace TorvoRa.NewGame
 
         private void BuildVisual(Team team, float localHeight, float worldWidth, float worldHeight)
         {
+            if (_root != null)
+            {
+                Destroy(_root);
+            }
+
             _root = new GameObject("WorldHealthBar", typeof(RectTransform), typeof(Canvas), typeof(WorldUiBillboard));
             _root.transform.SetParent(transform, false);
             // A negative height is clamped to 0, so the bar never sits below the unit's origin.
