@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 9, units in battle: units spawned on the Map-Game lanes walk, fight, heal, shoot and die.</summary>
+    /// <summary>Units in battle: units spawned on the Map-Game lanes walk, fight, heal, shoot and die.</summary>
     public class CombatTests
     {
         /// <summary>A bare combat entity with a 1x2x1 box, like a placeholder unit body.</summary>

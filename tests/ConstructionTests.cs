@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 10-13: construction, buildings, forge research and towers, through the host's Map-Game.</summary>
+    /// <summary>Construction, buildings, forge research and towers, through the host's Map-Game.</summary>
     public class ConstructionTests
     {
         private static void Load(int extraGold)

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Gold, followers, lane selection, unit slots and waves (jobs 5-8 and 19), with the balance in
+    /// Gold, followers, lane selection, unit slots and waves, with the balance in
     /// Resources: 180 gold, 10 a 5 s tick, 4 a miner; 4/8 followers growing 1 a 20 s tick; 35 s waves.
     /// </summary>
     public class EconomyTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The library parts (jobs 21 and 22): the game models in src/Game with the VContainer stand-in, and the TMP
+    /// The library parts: the game models in src/Game with the VContainer stand-in, and the TMP
     /// input validators.
     /// </summary>
     public class LibraryTests

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The start: main menu, enemy difficulty, audio settings, match start and HUD, match end (jobs 1-4, 17).</summary>
+    /// <summary>The start: main menu, enemy difficulty, audio settings, match start and HUD, match end.</summary>
     public class StartTests
     {
         private static void Hit(CoreStructure core, float amount)

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Enemy AI, outposts, camera, battle ambience and the HUD's look (jobs 14, 15, 16, 18, 20).</summary>
+    /// <summary>Enemy AI, outposts, camera, battle ambience and the HUD's look.</summary>
     public class WorldTests
     {
         [Fact]
