@@ -103,7 +103,7 @@ namespace TorvoRa.NewGame
             // Start high enough that the actual scaled hand geometry enters the frame.
             float estimatedRise = Mathf.Clamp(
                 Mathf.Max(
-                    impactHandBounds.size.y * ImpactShakeDuration,
+                    impactHandBounds.size.y * 0.72f,
                     Mathf.Max(baseBounds.size.x, baseBounds.size.z) * 0.82f),
                 13f,
                 38f);
@@ -182,18 +182,18 @@ namespace TorvoRa.NewGame
                 float decay = 1f - progress;
                 // Sampling Perlin noise along unscaled time gives smooth jitter that advances
                 // while timeScale is 0.
-                float frequency = Time.unscaledTime * 36f;
+                float noiseTime = Time.unscaledTime * 36f;
 
                 Vector3 jitter = new Vector3(
-                    Mathf.PerlinNoise(frequency, 0.13f) - 0.5f,
-                    Mathf.PerlinNoise(0.37f, frequency) - 0.5f,
-                    Mathf.PerlinNoise(frequency, 0.79f) - 0.5f)
+                    Mathf.PerlinNoise(noiseTime, 0.13f) - 0.5f,
+                    Mathf.PerlinNoise(0.37f, noiseTime) - 0.5f,
+                    Mathf.PerlinNoise(noiseTime, 0.79f) - 0.5f)
                     * (CameraShakePosition * 2f * decay);
 
                 Vector3 angularJitter = new Vector3(
-                    Mathf.PerlinNoise(frequency, 1.17f) - 0.5f,
-                    Mathf.PerlinNoise(1.73f, frequency) - 0.5f,
-                    Mathf.PerlinNoise(frequency, 2.31f) - 0.5f)
+                    Mathf.PerlinNoise(noiseTime, 1.17f) - 0.5f,
+                    Mathf.PerlinNoise(1.73f, noiseTime) - 0.5f,
+                    Mathf.PerlinNoise(noiseTime, 2.31f) - 0.5f)
                     * (CameraShakeRotation * 2f * decay);
 
                 _camera.transform.position = _cameraBasePosition + jitter;
@@ -211,16 +211,16 @@ namespace TorvoRa.NewGame
 
         private void NormalizeHandScale(Bounds targetBounds, Vector3 originalLocalScale)
         {
-            Bounds unitBounds = CalculateBounds(_hand.gameObject, _hand.position);
-            float visibleSpan = Mathf.Max(unitBounds.size.x, unitBounds.size.y, unitBounds.size.z);
+            Bounds handBounds = CalculateBounds(_hand.gameObject, _hand.position);
+            float visibleSpan = Mathf.Max(handBounds.size.x, handBounds.size.y, handBounds.size.z);
             // Example: a base 12 wide wants 12×1.55 = 18.6, inside the 18..42 range.
             float desiredSpan = Mathf.Clamp(
                 Mathf.Max(targetBounds.size.x, targetBounds.size.z) * DesiredHandToBaseRatio,
                 MinHandWorldSpan,
                 MaxHandWorldSpan);
 
-            // Avoids dividing by a zero or broken span, for instance when only the 4-unit fallback
-            // box or degenerate renderers are found.
+            // Avoids dividing by a zero or broken span, for instance when only degenerate renderers
+            // are found.
             if (visibleSpan <= 0.001f || float.IsNaN(visibleSpan) || float.IsInfinity(visibleSpan))
                 return;
 

@@ -137,8 +137,7 @@ namespace TorvoRa.NewGame
                     // Euler x comes back in 0..360, so a 340 degree reading means looking 20
                     // degrees upward. It is folded to a signed angle and then its magnitude is
                     // taken, giving 20.
-                    var signedPitch = NormalizeSignedAngle(transform.eulerAngles.x);
-                    pitchDegrees = Mathf.Clamp(signedPitch, pitchLimits.x, pitchLimits.y);
+                    pitchDegrees = Mathf.Clamp(AngleMagnitude(transform.eulerAngles.x), pitchLimits.x, pitchLimits.y);
                 }
                 else
                 {
@@ -238,8 +237,7 @@ namespace TorvoRa.NewGame
 
             if (Input.GetMouseButtonDown(0))
             {
-                var pointerOverUi = IsPointerOverUi();
-                _leftMouseRotateCandidate = !pointerOverUi;
+                _leftMouseRotateCandidate = !IsPointerOverUi();
                 _leftMouseRotating = false;
                 _leftMouseStartPosition = Input.mousePosition;
                 _lastLeftMousePosition = Input.mousePosition;
@@ -414,7 +412,7 @@ namespace TorvoRa.NewGame
                 (fallbackZLimits.x + fallbackZLimits.y) * 0.5f);
         }
 
-        private static float NormalizeSignedAngle(float angle)
+        private static float AngleMagnitude(float angle)
         {
             angle = Mathf.Repeat(angle, 360f);
             if (angle > 180f) angle -= 360f;

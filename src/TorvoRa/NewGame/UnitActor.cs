@@ -203,11 +203,10 @@ namespace TorvoRa.NewGame
                 }
 
                 var destination = GetMovementPointForTarget(_target);
-                // Melee units on a core stop almost on their reserved attack point; this reuses
-                // the 0.08 scan interval as a distance. Other units stop at attack range minus
-                // padding, at least 0.05.
+                // Melee units on a core stop within 0.08 of their reserved attack point. Other
+                // units stop at attack range minus padding, at least 0.05.
                 var stopAtRange = IsMeleeCoreTarget(_target)
-                    ? ImmediateEnemyScanInterval
+                    ? 0.08f
                     : Mathf.Max(0.05f, _runtimeAttackRange - Definition.StoppingDistancePadding);
                 MoveTo(destination, stopAtRange);
                 return;
@@ -440,11 +439,11 @@ namespace TorvoRa.NewGame
             var count = Physics.OverlapSphereNonAlloc(center, radius, SplashBuffer, ~0, QueryTriggerInteraction.Ignore);
             for (var i = 0; i < count; i++)
             {
-                var c = SplashBuffer[i] != null ? SplashBuffer[i].GetComponentInParent<CombatEntity>() : null;
-                if (c == null || !SplashTargets.Add(c)) continue;
-                if (!c.IsAlive || !c.IsTargetable || !TargetScanner.IsCombatTargetCategory(c.Category)) continue;
-                if (c.Team == Team || c.Team == Team.Neutral) continue;
-                c.TakeDamage(info);
+                var entity = SplashBuffer[i] != null ? SplashBuffer[i].GetComponentInParent<CombatEntity>() : null;
+                if (entity == null || !SplashTargets.Add(entity)) continue;
+                if (!entity.IsAlive || !entity.IsTargetable || !TargetScanner.IsCombatTargetCategory(entity.Category)) continue;
+                if (entity.Team == Team || entity.Team == Team.Neutral) continue;
+                entity.TakeDamage(info);
             }
         }
 
@@ -666,10 +665,10 @@ namespace TorvoRa.NewGame
                 return;
             }
 
-            var away = desiredPoint - transform.position;
-            away.y = 0f;
-            var fallback = away.sqrMagnitude > 0.01f
-                ? transform.position + away.normalized * 1.5f
+            var toGoal = desiredPoint - transform.position;
+            toGoal.y = 0f;
+            var fallback = toGoal.sqrMagnitude > 0.01f
+                ? transform.position + toGoal.normalized * 1.5f
                 : desiredPoint;
             MoveTo(fallback, 0.1f);
         }
