@@ -199,8 +199,7 @@ namespace TorvoRa.NewGame
 
             // With colliders, heightOffset is instead a 0..1 fraction of the combined collider
             // height: 0.5 aims at the vertical middle.
-            var t = Mathf.Clamp01(heightOffset);
-            aimPoint.y = Mathf.Lerp(minY, maxY, t);
+            aimPoint.y = Mathf.Lerp(minY, maxY, Mathf.Clamp01(heightOffset));
             return aimPoint;
         }
 

@@ -366,8 +366,8 @@ namespace TorvoRa.NewGame
         private ConstructionSlot FindEmptyEnemyTowerSlot()
         {
             ConstructionSlot[] slots = FindObjectsByType<ConstructionSlot>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
-            List<ConstructionSlot> outpost = new List<ConstructionSlot>();
-            List<ConstructionSlot> nest = new List<ConstructionSlot>();
+            List<ConstructionSlot> outpostSlots = new List<ConstructionSlot>();
+            List<ConstructionSlot> baseSlots = new List<ConstructionSlot>();
             for (int i = 0; i < slots.Length; i++)
             {
                 ConstructionSlot slot = slots[i];
@@ -378,18 +378,18 @@ namespace TorvoRa.NewGame
 
                 if (slot.GetComponentInParent<OutpostController>() != null)
                 {
-                    outpost.Add(slot);
+                    outpostSlots.Add(slot);
                 }
                 else
                 {
-                    nest.Add(slot);
+                    baseSlots.Add(slot);
                 }
             }
 
             // Outpost tower slots take priority; base slots are used only when no outpost slot is
             // free. The choice within the group is random.
-            List<ConstructionSlot> select = outpost.Count > 0 ? outpost : nest;
-            return select.Count == 0 ? null : select[_random.Next(select.Count)];
+            List<ConstructionSlot> candidates = outpostSlots.Count > 0 ? outpostSlots : baseSlots;
+            return candidates.Count == 0 ? null : candidates[_random.Next(candidates.Count)];
         }
 
         private static ConstructionSlot FindEmptySlot(Team team, SlotKind kind, bool includeOutposts)
@@ -493,8 +493,8 @@ namespace TorvoRa.NewGame
             int min = _rosters.Keys.Min(GetTotalSlots);
             // Any lane within one unit of the smallest lane can be picked, so lanes stay roughly
             // even without strictly alternating.
-            List<LaneId> cheapest = _rosters.Keys.Where(lane => GetTotalSlots(lane) <= min + 1).ToList();
-            return cheapest[_random.Next(cheapest.Count)];
+            List<LaneId> leastFilled = _rosters.Keys.Where(lane => GetTotalSlots(lane) <= min + 1).ToList();
+            return leastFilled[_random.Next(leastFilled.Count)];
         }
 
         private UnitDefinition ChooseAffordableUnit(LaneId lane)

@@ -179,9 +179,9 @@ namespace TorvoRa.NewGame
         {
             // Rounds up so the timer reads 00:01 until time truly runs out; negative time shows
             // 00:00.
-            int safe = Mathf.Max(0, Mathf.CeilToInt(seconds));
+            int totalSeconds = Mathf.Max(0, Mathf.CeilToInt(seconds));
             // 125.2 seconds shows 02:06.
-            return $"{safe / 60:00}:{safe % 60:00}";
+            return $"{totalSeconds / 60:00}:{totalSeconds % 60:00}";
         }
 
         private void OnDestroy()

@@ -143,8 +143,8 @@ namespace TorvoRa.NewGame
                 QueryTriggerInteraction.Ignore);
 
             _unitsInZone.Clear();
-            int player = 0;
-            int enemy = 0;
+            int playerCount = 0;
+            int enemyCount = 0;
 
             for (int i = 0; i < hitCount; i++)
             {
@@ -156,24 +156,24 @@ namespace TorvoRa.NewGame
                 if (unit == null || unit.Entity == null || !unit.Entity.IsAlive) continue;
                 if (!_unitsInZone.Add(unit)) continue;
 
-                if (unit.Team == Team.Player) player++;
-                else if (unit.Team == Team.Enemy) enemy++;
+                if (unit.Team == Team.Player) playerCount++;
+                else if (unit.Team == Team.Enemy) enemyCount++;
             }
 
             // Contested zones drain slowly instead of advancing either side.
-            if (player > 0 && enemy > 0)
+            if (playerCount > 0 && enemyCount > 0)
             {
                 DecayProgress(delta, contestedDecayMultiplier);
                 return;
             }
-            if (player == 0 && enemy == 0)
+            if (playerCount == 0 && enemyCount == 0)
             {
                 DecayProgress(delta, emptyDecayMultiplier);
                 return;
             }
 
-            Team leadingTeam = player > 0 ? Team.Player : Team.Enemy;
-            int squadSize = player > 0 ? player : enemy;
+            Team leadingTeam = playerCount > 0 ? Team.Player : Team.Enemy;
+            int squadSize = playerCount > 0 ? playerCount : enemyCount;
             // The owner standing alone in its own zone drains an attacker's leftover progress at
             // the full rate.
             if (leadingTeam == Owner)

@@ -175,14 +175,14 @@ namespace TorvoRa.NewGame
         /// True when any non-blank needle occurs in either string, ignoring case. Blank haystacks
         /// are skipped.
         /// </summary>
-        private static bool ContainsAny(string a, string b, params string[] needles)
+        private static bool ContainsAny(string id, string name, params string[] needles)
         {
             for (int i = 0; i < needles.Length; i++)
             {
                 string needle = needles[i];
                 if (!string.IsNullOrWhiteSpace(needle) &&
-                    ((!string.IsNullOrWhiteSpace(a) && a.Contains(needle, StringComparison.OrdinalIgnoreCase)) ||
-                     (!string.IsNullOrWhiteSpace(b) && b.Contains(needle, StringComparison.OrdinalIgnoreCase))))
+                    ((!string.IsNullOrWhiteSpace(id) && id.Contains(needle, StringComparison.OrdinalIgnoreCase)) ||
+                     (!string.IsNullOrWhiteSpace(name) && name.Contains(needle, StringComparison.OrdinalIgnoreCase))))
                 {
                     return true;
                 }

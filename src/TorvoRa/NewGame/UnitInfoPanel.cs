@@ -216,11 +216,11 @@ namespace TorvoRa.NewGame
             // is false, so the button still ends up disabled.
             bool isUnlocked = GameContext.Waves == null || GameContext.Waves.IsUnitUnlocked(_definition);
             bool canAfford = GameContext.Economy != null && GameContext.Economy.CanAfford(_definition.GoldCost);
-            bool locked = GameContext.Waves != null && GameContext.Waves.IsSpawnLocked;
+            bool spawnLocked = GameContext.Waves != null && GameContext.Waves.IsSpawnLocked;
 
             if (buyButton != null)
             {
-                buyButton.interactable = isUnlocked && canAfford && !locked;
+                buyButton.interactable = isUnlocked && canAfford && !spawnLocked;
             }
 
             if (buyButtonText != null)
@@ -247,11 +247,11 @@ namespace TorvoRa.NewGame
         /// </summary>
         private void OnWaveTimer(float value)
         {
-            bool locked = GameContext.Waves != null && GameContext.Waves.IsSpawnLocked;
-            if (locked == _lastSpawnLocked)
+            bool spawnLocked = GameContext.Waves != null && GameContext.Waves.IsSpawnLocked;
+            if (spawnLocked == _lastSpawnLocked)
                 return;
 
-            _lastSpawnLocked = locked;
+            _lastSpawnLocked = spawnLocked;
             Refresh();
         }
 

@@ -32,7 +32,7 @@ namespace TorvoRa.NewGame
 
             if (infoButton != null)
             {
-                infoButton.onClick.AddListener(OpenInfo);
+                infoButton.onClick.AddListener(ToggleInfo);
             }
 
             // Icon, name and cost are set once here, because nothing in this class changes them
@@ -111,7 +111,7 @@ namespace TorvoRa.NewGame
             Refresh();
         }
 
-        private void OpenInfo()
+        private void ToggleInfo()
         {
             if (infoPanel != null)
                 infoPanel.Toggle(definition);
@@ -226,7 +226,7 @@ namespace TorvoRa.NewGame
 
             if (infoButton != null)
             {
-                infoButton.onClick.RemoveListener(OpenInfo);
+                infoButton.onClick.RemoveListener(ToggleInfo);
             }
 
             if (GameContext.Economy != null)

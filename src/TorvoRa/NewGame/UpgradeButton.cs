@@ -89,7 +89,7 @@ namespace TorvoRa.NewGame
 
             // The price depends on the current level, so it rises as levels are bought.
             int price = definition.GetCost(currentLevel);
-            bool maxLevel = currentLevel >= definition.MaxLevel;
+            bool atMaxLevel = currentLevel >= definition.MaxLevel;
             // The forge can appear or disappear at any time, which is why Start subscribes to
             // BuildingRosterChanged.
             bool forgeBuilt = BuildingRuntime.IsBuilt(BuildingKind.Forge);
@@ -101,10 +101,10 @@ namespace TorvoRa.NewGame
 
             // At or above max level the cost is replaced by "MAX" and the button is disabled.
             if (costText != null)
-                costText.text = maxLevel ? "MAX" : price.ToString();
+                costText.text = atMaxLevel ? "MAX" : price.ToString();
 
             if (_button != null)
-                _button.interactable = !maxLevel && forgeBuilt && canAfford;
+                _button.interactable = !atMaxLevel && forgeBuilt && canAfford;
         }
 
         private void OnDestroy()
