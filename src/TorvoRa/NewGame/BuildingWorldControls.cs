@@ -83,8 +83,7 @@ namespace TorvoRa.NewGame
             _root.GetComponent<RectTransform>().sizeDelta = new Vector2(320f, 260f);
             _root.transform.localScale = Vector3.one * worldScale;
 
-            GameObject background = CreateChild(prefix + "/Panel", typeof(Image), new Vector2(0f, 0f), new Vector2(1f, 1f));
-            Image backgroundImage = background.GetComponent<Image>();
+            Image backgroundImage = CreateChild(prefix + "/Panel", typeof(Image), Vector2.zero, Vector2.one).GetComponent<Image>();
             backgroundImage.color = new Color(0f, 0f, 0f, 0.6f);
             backgroundImage.raycastTarget = false;
 

@@ -140,7 +140,7 @@ namespace TorvoRa.NewGame
             // Every live, targetable combat entity of another (non-neutral) team within the radius
             // is hit once, however many colliders it has.
             SplashTargets.Clear();
-            int count = Physics.OverlapSphereNonAlloc(_aimPoint, _splashRadius, SplashBuffer, ~0, QueryTriggerInteraction.Ignore);
+            int count = Physics.OverlapSphereNonAlloc(_aimPoint, _splashRadius, SplashBuffer, Physics.AllLayers, QueryTriggerInteraction.Ignore);
             for (int i = 0; i < count; i++)
             {
                 CombatEntity candidate = SplashBuffer[i] != null ? SplashBuffer[i].GetComponentInParent<CombatEntity>() : null;

@@ -326,7 +326,7 @@ namespace TorvoRa.NewGame
                     target.transform.position,
                     Mathf.Max(0.1f, Definition.SplashRadius),
                     SplashBuffer,
-                    ~0,
+                    Physics.AllLayers,
                     QueryTriggerInteraction.Ignore);
                 SplashTargets.Clear();
                 for (int i = 0; i < count; i++)
@@ -372,7 +372,7 @@ namespace TorvoRa.NewGame
                 transform.position,
                 _runtimeRange,
                 AuraBuffer,
-                ~0,
+                Physics.AllLayers,
                 QueryTriggerInteraction.Ignore);
             AuraTargets.Clear();
             for (int i = 0; i < count; i++)

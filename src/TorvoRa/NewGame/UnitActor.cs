@@ -436,7 +436,7 @@ namespace TorvoRa.NewGame
             // several colliders from taking damage more than once.
             SplashTargets.Clear();
             // Splash reads at most 256 colliders; anything past that inside the radius is not hit.
-            var count = Physics.OverlapSphereNonAlloc(center, radius, SplashBuffer, ~0, QueryTriggerInteraction.Ignore);
+            var count = Physics.OverlapSphereNonAlloc(center, radius, SplashBuffer, Physics.AllLayers, QueryTriggerInteraction.Ignore);
             for (var i = 0; i < count; i++)
             {
                 var entity = SplashBuffer[i] != null ? SplashBuffer[i].GetComponentInParent<CombatEntity>() : null;
