@@ -22,8 +22,7 @@ namespace Host
             GameUiTheme theme = Resources.Load<GameUiTheme>("GameUiTheme");
 
             new GameObject("EventSystem").AddComponent<EventSystem>();
-            GameObject boundsObject = new GameObject("MapBounds");
-            StrategyCameraBounds bounds = boundsObject.AddComponent<StrategyCameraBounds>();
+            StrategyCameraBounds bounds = new GameObject("MapBounds").AddComponent<StrategyCameraBounds>();
             Set(bounds, "manualSize", new Vector3(100f, 10f, 50f));
             Camera camera = MakeCamera(new Vector3(-30f, 18.9f, -14.8f), Quaternion.Euler(52f, 0f, 0f));
             Set(camera.gameObject.AddComponent<StrategyCameraController>(), "mapBounds", bounds);

@@ -72,8 +72,7 @@ namespace UnityEngine.AI
 
         private void Update()
         {
-            float distance = remainingDistance;
-            if (!_hasPath || isStopped || distance <= stoppingDistance || Time.deltaTime <= 0f)
+            if (!_hasPath || isStopped || remainingDistance <= stoppingDistance || Time.deltaTime <= 0f)
             {
                 velocity = Vector3.zero;
                 desiredVelocity = Vector3.zero;

@@ -54,7 +54,7 @@ namespace UnityEngine
                 {
                     coroutine.done = true;
                 }
-                else if ((coroutine._realtime ? Time.unscaledD : Time.timeD) >= coroutine._until)
+                else if ((coroutine._realtime ? Time.unscaledTimeAsDouble : Time.timeAsDouble) >= coroutine._until)
                 {
                     coroutine.Advance();
                 }
@@ -84,8 +84,8 @@ namespace UnityEngine
                     }
 
                     _realtime = current is WaitForSecondsRealtime;
-                    _until = current is WaitForSeconds scaled ? Time.timeD + scaled.seconds
-                        : current is WaitForSecondsRealtime real ? Time.unscaledD + real.seconds : 0d;
+                    _until = current is WaitForSeconds scaled ? Time.timeAsDouble + scaled.seconds
+                        : current is WaitForSecondsRealtime real ? Time.unscaledTimeAsDouble + real.seconds : 0d;
                     return;
                 }
             }

@@ -191,7 +191,7 @@ namespace UnityEngine
             for (int i = 0; i < s_destroys.Count;)
             {
                 var entry = s_destroys[i];
-                if (entry.Value > Time.timeD)
+                if (entry.Value > Time.timeAsDouble)
                 {
                     i++;
                     continue;
@@ -226,7 +226,7 @@ namespace UnityEngine
 
         internal static void Destroy(Object obj, float delay)
         {
-            s_destroys.Add(new KeyValuePair<Object, double>(obj, Time.timeD + delay));
+            s_destroys.Add(new KeyValuePair<Object, double>(obj, Time.timeAsDouble + delay));
         }
 
         // OnDisable then OnDestroy for the subtree (or the one component); then it is null and detached.

@@ -103,7 +103,7 @@ namespace UnityEngine
         private static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
 
         /// <summary>The point inside the box nearest to the given one (the point itself when inside).</summary>
-        internal Vector3 Clamp(Vector3 p) => Max(min, Min(max, p));
+        internal Vector3 ClosestPoint(Vector3 p) => Max(min, Min(max, p));
     }
 
     public struct Plane

@@ -21,7 +21,7 @@ namespace UnityEngine
             {
                 if (count >= results.Length) break;
                 if (!collider.enabled || (collider.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore)) continue;
-                if ((collider.bounds.Clamp(position) - position).sqrMagnitude <= radius * radius) results[count++] = collider;
+                if ((collider.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius) results[count++] = collider;
             }
             return count;
         }
@@ -37,7 +37,7 @@ namespace UnityEngine
 
         internal abstract Bounds WorldBounds();
 
-        public Vector3 ClosestPoint(Vector3 position) => bounds.Clamp(position);
+        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
 
         /// <summary>World AABB of a local box: its eight corners through the transform's full chain.</summary>
         internal static Bounds WorldBox(Transform t, Vector3 center, Vector3 size)

@@ -3,13 +3,13 @@ namespace UnityEngine
 {
     public static class Time
     {
-        internal static double timeD;
-        internal static double unscaledD;
+        internal static double timeAsDouble;
+        internal static double unscaledTimeAsDouble;
 
         public static int frameCount { get; private set; }
-        public static float time => (float)timeD;
+        public static float time => (float)timeAsDouble;
         public static float deltaTime { get; private set; }
-        public static float unscaledTime => (float)unscaledD;
+        public static float unscaledTime => (float)unscaledTimeAsDouble;
         public static float unscaledDeltaTime { get; private set; }
 
         /// <summary>Static, so it survives scene loads.</summary>
@@ -19,9 +19,9 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = dt;
-            unscaledD += dt;
+            unscaledTimeAsDouble += dt;
             deltaTime = dt * timeScale;
-            timeD += deltaTime;
+            timeAsDouble += deltaTime;
         }
     }
 }
